@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace LorbeRo.CustomCells
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class OutgoingMessageViewCell : Xamarin.Forms.ViewCell
+    {
+        public OutgoingMessageViewCell()
+        {
+            // Builds the XAML layout; its bindings read from the cell's BindingContext.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using Xamarin.Forms;
+
+using LorbeRo.PageModels;
+
+namespace LorbeRo.Pages
+{
+    public class RootPage:MasterDetailPage
+    {
+        public RootPage()
+        {            
+            // Passes this page as init data, so the menu model receives the root page.
+            var firstpage = FreshMvvm.FreshPageModelResolver.ResolvePageModel<MenuPageModel>(this);
+
+            // A binding context that is not a MenuPageModel gives null here, and FillMenu then
+            // throws.
+            var menuModel = firstpage.GetModel() as MenuPageModel;
+
+            FillMenu(menuModel);
+            Base.Current.menu = firstpage;
+            Base.Current.masterDetailPage = this;
+        }        
+
+        public bool NeedGestures
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public void FillMenu(MenuPageModel menuModel)
+        {
+            menuModel.FillMenu();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            return base.OnBackButtonPressed();
+        }
+    }
+}

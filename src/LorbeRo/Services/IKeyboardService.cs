@@ -1,0 +1,10 @@
+namespace LorbeRo.Services
+{
+	/// <summary>
+	/// Dismisses the on-screen keyboard.
+	/// </summary>
+	public interface IKeyboardService
+	{
+		void HideKeyboard();
+	}
+}

@@ -1,0 +1,10 @@
+namespace LorbeRo.Services
+{
+	/// <summary>
+	/// Starts platform push registration.
+	/// </summary>
+	public interface IRegisterForPushService
+	{
+        void Register();
+    }
+}
