@@ -7,7 +7,6 @@ using AndroidX.Core.App;
 using Android.Graphics;
 
 
-using Android.Media;
 using Android.OS;
 
 using Android.Util;
