@@ -452,7 +452,7 @@ namespace LorbeRo.PageModels
 
 
 
-            var lv = ((ContentPage) CurrentPage).FindByName<ListView>("lv");
+            var lv = ((Page) CurrentPage).FindByName<ListView>("lv");
             lv.ItemTapped += ItemTapped;
         }
 

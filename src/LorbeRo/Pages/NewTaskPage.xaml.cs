@@ -1,9 +1,24 @@
 using Xamarin.Forms;
+using LorbeRo.PageModels;
 
 namespace LorbeRo.Pages
 {
     public partial class NewTaskPage : TabbedPage
     {
+        public NewTaskPage()
+        {
+            InitializeComponent();
+            lv.ItemTemplate = new DataTemplate(LoadDataTemplate);
+        }
+
+        public Entry GetVsEntry => VsEntry;
+
+        void VsEntry_OnTextChanged(object sender, TextChangedEventArgs e)
+        {
+            // VsErrorVisible reads the entry's text, so it is raised on each change.
+            (BindingContext as BasePageModel)?.RaisePropertyChangedPublic("VsErrorVisible");
+        }
+
         /// <summary>
         /// Builds a fresh cell each time it is called, so every row gets its own controls; the
         /// binding context is expected to expose StepName, ResizedBytes and IsEmpty.

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace LorbeRo.Pages
+{
+    public partial class TaskDetailPage : ContentPage
+    {
+        public TaskDetailPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
