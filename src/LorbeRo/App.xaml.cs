@@ -12,7 +12,7 @@ namespace LorbeRo
     using Microsoft.AppCenter.Crashes;
 
     using PageModels;
-    using PageModels.MenuPageModel;
+    using static PageModels.MenuPageModel;
 
     using TaltaRex.Services;
     using Services;

@@ -75,7 +75,7 @@ namespace LorbeRo.PageModels
                         DocSearchResult res = null;
                         try
                         {
-                            res = await _aisService.Docs_Find2(Search) ;
+                            res = await _aisService.Docs_Find2(Search, 10) ;
                         }
                         catch (Exception e)
                         {

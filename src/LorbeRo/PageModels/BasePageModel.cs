@@ -1,9 +1,7 @@
 using TaltaRex.Models.TaskModels;
-using TaltaRex.Net;
 using TaltaRex.Services;
 using FreshMvvm;
 using System;
-using IoCCommon;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Xamarin.Forms;

@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using AggrServ;
-using AggrServ.Polis;
 using TaltaRex;
 using TaltaRex.Models.TaskModels;
 using FreshMvvm;

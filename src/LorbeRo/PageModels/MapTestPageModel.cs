@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using LorbeRo.Models;
+using TaltaRex;
 using LorbeRo.Pages;
 using LorbeRo.Services;
 using Xamarin.Essentials;

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using TaltaRex;
 using FreshMvvm;
 using Microsoft.AppCenter.Crashes;
-using PCLCrypto;
 using Plugin.VersionTracking;
 using TaltaRex.Models;
 using TaltaRex.Models.TaskModels;
@@ -530,7 +529,7 @@ namespace LorbeRo.PageModels
             // from this command.
             await proc1();
 
-            if (!await _aisService.TestPing())
+            if (!await _aisService.Ping())
                 await _dialog.ShowError("Ошибка получения пинга");
         });
 
@@ -579,7 +578,7 @@ namespace LorbeRo.PageModels
             _aisService.StopCheckAgentUpdates();
             // The full cache is deleted on logout, which is why unsent outgoing tasks are lost.
             await FreshIOC.Container.Resolve<ICacheService>().DeleteAll();
-            await _aisService.Logoff();
+            await _aisService.Logoff(true);
 
             await _dialog.HideLoading();
 

@@ -5,8 +5,6 @@ using FreshMvvm;
 using Newtonsoft.Json;
 using LorbeRo.Addins;
 using LorbeRo.Messages.SendTask;
-using LorbeRo.Messages.TaskDetail;
-using LorbeRo.Messages.TaskList;
 using LorbeRo.Pages;
 using LorbeRo.Services;
 using System;

@@ -13,12 +13,10 @@ using System.Linq;
 using TaltaRex;
 using TaltaRex.Addins;
 using LorbeRo.Models;
-using LorbeRo.Helpers;
 using LorbeRo.Messages;
 using LorbeRo.Models.ChatModels;
 using LorbeRo.Pages;
 using LorbeRo.Services;
-using LorbeRo.Validation;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
 

@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 
 using LorbeRo.PageModels;
+using FreshMvvm;
 
 namespace LorbeRo.Pages
 {

@@ -7,9 +7,6 @@ using SignaturePad.Forms;
 
 using LorbeRo.Pages;
 using LorbeRo.PageModels;
-using LorbeRo.DataController;
-using LorbeRo.DataController.Interfaces;
-using static LorbeRo.Utility;
 
 namespace LorbeRo.Pages
 {

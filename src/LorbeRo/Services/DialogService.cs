@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using LorbeRo.Interfaces;
 
 namespace LorbeRo.Services
 {

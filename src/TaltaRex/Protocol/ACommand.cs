@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Akavache;
 using TaltaRex.Common;
 using TaltaRex.Models;
-using TaltaRex.Properties;
 using TaltaRex.Services;
 using FreshMvvm;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TaltaRex.Common;
 using TaltaRex.Models;
-using TaltaRex.Properties;
 using TaltaRex.Services;
 using FreshMvvm;
 using Newtonsoft.Json;

@@ -13,7 +13,6 @@ using Splat;
 using LorbeRo;
 using TaltaRex.Services;
 using System.IO;
-using TaltaRex.Properties;
 using Application = Xamarin.Forms.Application;
 
 namespace TaltaRex.Protocol

@@ -1,9 +1,7 @@
 using Akavache;
 using TaltaRex.Addins;
-using TaltaRex.AppCenter;
 using TaltaRex.Common;
 using TaltaRex.Models;
-using TaltaRex.Properties;
 using TaltaRex.Protocol;
 using FreshMvvm;
 using Newtonsoft.Json;

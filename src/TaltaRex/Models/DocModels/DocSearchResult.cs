@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using TaltaRex.Helpers;
 using TaltaRex.Models.TaskModels;
 
 namespace TaltaRex.Models.DocModels
