@@ -13,12 +13,10 @@ using System.Linq;
 using TaltaRex;
 using TaltaRex.Addins;
 using LorbeRo.Models;
-using LorbeRo.Helpers;
 using LorbeRo.Messages;
 using LorbeRo.Models.ChatModels;
 using LorbeRo.Pages;
 using LorbeRo.Services;
-using LorbeRo.Validation;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
 
@@ -452,7 +450,7 @@ namespace LorbeRo.PageModels
 
 
 
-            var lv = ((ContentPage) CurrentPage).FindByName<ListView>("lv");
+            var lv = ((Page) CurrentPage).FindByName<ListView>("lv");
             lv.ItemTapped += ItemTapped;
         }
 
