@@ -36,7 +36,7 @@ namespace Stubs
             if (application == null)
             {
                 // Mono on Android answers SpecialFolder.Personal with the app's files folder.
-                System.Environment.SetEnvironmentVariable("HOME", Phone.Dir("files"));
+                System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Phone.Dir("files"));
                 var types = Phone.AppAssembly.GetTypes();
                 var type = types.Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
                 application = (Application)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
