@@ -3,7 +3,7 @@ using TaltaRex.Models;
 using TaltaRex.Models.DocModels;
 using TaltaRex.Models.TaskModels;
 using TaltaRex.Protocol;
-using TaltaRex.Protocol.Transfer;
+using static TaltaRex.Protocol.Transfer;
 using FreshMvvm;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
