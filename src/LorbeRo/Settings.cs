@@ -19,6 +19,12 @@ namespace LorbeRo
         private const string TokenKey = "token_key";
         private static readonly string TokenDefault = string.Empty;
 
+        private const string AisHostKey = "aishost_key";
+        private static readonly string AisHostDefault = "app-server.example";
+
+        private const string PassportUrlKey = "passporturl_key";
+        private static readonly string PassportUrlDefault = "https://api.example:8043/ords/rest/bot/";
+
 
         public static ISettings AppSettings => CrossSettings.Current;
 
@@ -38,6 +44,18 @@ namespace LorbeRo
         {
             get => AppSettings.GetValueOrDefault(TokenKey, TokenDefault);
             set => AppSettings.AddOrUpdateValue(TokenKey, value);
+        }
+
+        public static string AisHost
+        {
+            get => AppSettings.GetValueOrDefault(AisHostKey, AisHostDefault);
+            set => AppSettings.AddOrUpdateValue(AisHostKey, value);
+        }
+
+        public static string PassportUrl
+        {
+            get => AppSettings.GetValueOrDefault(PassportUrlKey, PassportUrlDefault);
+            set => AppSettings.AddOrUpdateValue(PassportUrlKey, value);
         }
 
     }

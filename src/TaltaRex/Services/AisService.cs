@@ -179,7 +179,7 @@ namespace TaltaRex.Services
 
         public Tuple<String, int> GetConnectParams()
         {
-            string ip = "app-server.example";
+            string ip = LorbeRo.Settings.AisHost;
             int port = 11115;
 
             return System.Tuple.Create(ip, port);
@@ -2172,7 +2172,7 @@ namespace TaltaRex.Services
                 throw new Exception("Нет подключения к сети !");
             }
 
-            RestClient client = new RestClient("https://api.example:8043/ords/rest/bot/");
+            RestClient client = new RestClient(LorbeRo.Settings.PassportUrl);
             RestRequest request = new RestRequest("/scanpassport", Method.POST);
             request.AddHeader("USER_ID", _loginResult.receiveInfo.USERID.ToString());
             request.AddParameter("application/jpeg", bytes, ParameterType.RequestBody);
