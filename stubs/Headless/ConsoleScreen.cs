@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -27,7 +28,6 @@ namespace Stubs.Headless
         readonly List<Dialog> dialogs = new List<Dialog>();
         readonly HashSet<Cell> seenCells = new HashSet<Cell>();
         StringBuilder screen;
-        bool background;
         readonly AutoResetEvent idle = new AutoResetEvent(false);
 
         /// <summary>The screen printed last.</summary>
@@ -81,7 +81,7 @@ namespace Stubs.Headless
 
         public void Quit()
         {
-            app?.SendSleep();
+            AndroidHost.ToBack();
             Phone.Print("(the phone is off)");
             MainLoop.Stop();
         }
@@ -124,11 +124,8 @@ namespace Stubs.Headless
             }
             if (app == null)
                 return;
-            if (background)
-            {
-                background = false;
-                app.SendResume();
-            }
+            if (AndroidHost.Stack.LastOrDefault()?.Started == false)
+                AndroidHost.Start();
             var words = line.Trim().Split(' ', 2);
             var rest = words.Length > 1 ? words[1].Trim().Split(' ', 2) : new[] { "" };
             var arg = rest.Length > 1 ? rest[1] : "";
@@ -214,12 +211,13 @@ namespace Stubs.Headless
                         done = false;
                     break;
                 case "push":
-                    /*var parts = words.Length > 1 ? words[1].Split('|') : new string[0];
+                    var parts = words.Length > 1 ? words[1].Split('|') : new string[0];
                     AndroidHost.DeliverPush(parts.ElementAtOrDefault(0), parts.ElementAtOrDefault(1),
-                        parts.Skip(2).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.ElementAtOrDefault(1)));
+                        parts.Skip(2).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.ElementAtOrDefault(1)))
+                        .ContinueWith(t => Phone.Print("error: " + t.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
                     break;
                 case "notification":
-                    AndroidHost.TapLastNotification();*/
+                    done = AndroidHost.TapLastNotification();
                     break;
                 case "quit":
                     Quit();
@@ -270,8 +268,7 @@ namespace Stubs.Headless
                 return;
             }
             Phone.Print("(the app went to the background; the next command brings it back)");
-            background = true;
-            app.SendSleep();
+            AndroidHost.ToBack();
         }
 
         /// <summary>The pages shown, from the main page (or the top modal page) down to the page that fills the screen.</summary>

@@ -1,6 +1,5 @@
 // Stands in for Xamarin.Forms.Platform.Android's start-up: the platform services Forms asks for, and the app's attachment to the screen.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -58,10 +57,6 @@ namespace Stubs.Headless
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Enable(child);
         }
-
-        public static void Sleep() => Application.Current?.SendSleep();
-
-        public static void Resume() => Application.Current?.SendResume();
 
         class Services : IPlatformServices
         {
@@ -125,8 +120,7 @@ namespace Stubs.Headless
 
             protected override void EnableTimer()
             {
-                var q = MainLoop.Queue;
-                timer = new Timer(_ => MainLoop.Post(q, () => SendSignals()), null, 16, 16);
+                timer = new Timer(_ => MainLoop.Post(() => SendSignals()), null, 16, 16);
             }
 
             protected override void DisableTimer()
