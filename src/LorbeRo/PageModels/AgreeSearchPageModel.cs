@@ -2,7 +2,6 @@ using System;
 using TaltaRex;
 using TaltaRex.Models.DocModels;
 using TaltaRex.Models.TaskModels;
-using TaltaRex.Models.TaskModels.AisModels;
 using Xamarin.Forms;
 
 namespace LorbeRo.PageModels
