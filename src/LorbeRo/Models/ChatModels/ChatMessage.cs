@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using FreshMvvm;
 using Newtonsoft.Json;
+using PropertyChanged;
 using TaltaRex;
 using Xamarin.Forms;
 
@@ -134,9 +135,10 @@ namespace LorbeRo.Models.ChatModels
 
         /// <summary>
         /// A message starts a new group, with sender and time above it, unless the one before it in
-        /// its task's chat came from the same side and sender within five minutes.
+        /// its task's chat came from the same side and sender within five minutes. It reads the task
+        /// list through the IoC container, so the woven setters must not read it (DoNotNotify).
         /// </summary>
-        [JsonIgnore]
+        [JsonIgnore, DoNotNotify]
         public bool DontAttachToPrev
         {
             get

@@ -5,6 +5,7 @@ using System.Linq;
 using TaltaRex.Models.BaseModels;
 using FreshMvvm;
 using Newtonsoft.Json;
+using PropertyChanged;
 using LorbeRo.Models.ChatModels;
 
 namespace TaltaRex.Models.TaskModels
@@ -172,16 +173,17 @@ namespace TaltaRex.Models.TaskModels
         public bool IsExpired => State == DocTaskState.Expired;
 
         /// <summary>
-        /// The login's TASK_CAN_PROCESS_EXPIRED.
+        /// The login's TASK_CAN_PROCESS_EXPIRED. It and CanEdit read the login through the IoC
+        /// container, so the woven setters must not read them (DoNotNotify).
         /// </summary>
-        [JsonIgnore]
+        [JsonIgnore, DoNotNotify]
         public bool CanProcessExpired => FreshIOC.Container.Resolve<IAisService>().GetLoginResult()?.receiveInfo?.CanProcessExpired == true;
 
         /// <summary>
         /// An outgoing task is edited until it is sent. An incoming one until it is sent or closed;
         /// an expired one only when the login allows to process expired tasks.
         /// </summary>
-        [JsonIgnore]
+        [JsonIgnore, DoNotNotify]
         public bool CanEdit
         {
             get

@@ -4,6 +4,7 @@ using System.Linq;
 using TaltaRex.Models.BaseModels;
 using FreshMvvm;
 using Newtonsoft.Json;
+using PropertyChanged;
 using LorbeRo.Models;
 
 namespace TaltaRex.Models.TaskModels
@@ -82,15 +83,17 @@ namespace TaltaRex.Models.TaskModels
         }
 
         /// <summary>
-        /// Электронный полис: the chosen blank type's name speaks of an electronic one.
+        /// Электронный полис: the chosen blank type's name speaks of an electronic one. Like
+        /// IsPredstavitel it reads the login through the IoC container, so the woven setters must not
+        /// read it (DoNotNotify).
         /// </summary>
-        [JsonIgnore]
+        [JsonIgnore, DoNotNotify]
         public bool IsEP => DictNameContains(GetLoginInfo()?.DT_DCT_BLANKTYPE, BLANKTYPEID, "электрон");
 
         /// <summary>
         /// Через представителя: the chosen delegate type's name speaks of a representative.
         /// </summary>
-        [JsonIgnore]
+        [JsonIgnore, DoNotNotify]
         public bool IsPredstavitel => DictNameContains(GetLoginInfo()?.DT_DCT_DELEGATTYPE, DELEGATTYPEID, "представ");
 
         private static Login.ReceiveInfo GetLoginInfo()
