@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -79,9 +78,11 @@ namespace Stubs.Headless
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>Switches the phone off: the app's activities finish, then the main loop ends.</summary>
         public void Quit()
         {
-            AndroidHost.ToBack();
+            foreach (var activity in AndroidHost.Stack.ToArray().Reverse())
+                AndroidHost.Finish(activity);
             Phone.Print("(the phone is off)");
             MainLoop.Stop();
         }
@@ -123,7 +124,11 @@ namespace Stubs.Headless
                 return;
             }
             if (app == null)
+            {
+                if (line.Trim() == "quit")
+                    Quit();
                 return;
+            }
             if (AndroidHost.Stack.LastOrDefault()?.Started == false)
                 AndroidHost.Start();
             var words = line.Trim().Split(' ', 2);
@@ -136,8 +141,11 @@ namespace Stubs.Headless
             var flyout = chain.OfType<FlyoutPage>().FirstOrDefault();
             var tabs = chain.OfType<TabbedPage>().FirstOrDefault();
             var cells = (e as ListView)?.TemplatedItems;
-            var done = true;
-            switch (words[0])
+            var points = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(',')).Select(p => p.Length == 2
+                && double.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
+                && double.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y) ? new Point(x, y) : (Point?)null).ToList();
+            var done = !(e is VisualElement v) || v.IsEnabled;
+            switch (done ? words[0] : null)
             {
                 case "":
                     Text = null;
@@ -204,9 +212,8 @@ namespace Stubs.Headless
                     Back(flyout);
                     break;
                 case "draw":
-                    if (e is SignaturePad.Forms.SignaturePadView pad)
-                        pad.AddStroke(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(','))
-                            .Select(p => new Point(double.Parse(p[0], CultureInfo.InvariantCulture), double.Parse(p[1], CultureInfo.InvariantCulture))).ToList());
+                    if (e is SignaturePad.Forms.SignaturePadView pad && points.Count > 0 && points.All(p => p != null))
+                        pad.AddStroke(points.Select(p => p.Value).ToList());
                     else
                         done = false;
                     break;
@@ -222,6 +229,8 @@ namespace Stubs.Headless
                 case "quit":
                     Quit();
                     break;
+                case null:
+                    break;
                 default:
                     Phone.Print(Help);
                     break;
@@ -233,8 +242,6 @@ namespace Stubs.Headless
         /// <summary>A tap on a button, or on the nearest element (the element or a layout around it) that takes taps.</summary>
         bool Tap(Element e)
         {
-            if (e is VisualElement v && !v.IsEnabled)
-                return false;
             if (e is Button button)
             {
                 button.SendClicked();
