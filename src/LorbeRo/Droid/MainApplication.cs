@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Android.OS;
 using Android.Runtime;
-using Plugin.CurrentActivity;
 using LorbeRo.Droid;
 using LorbeRo.Droid.Push;
 using Xamarin.Forms;
@@ -14,8 +13,8 @@ using Xamarin.Forms;
 namespace LorbeRo.Droid
 {
     /// <summary>
-    /// Keeps the current activity and the app's active and foreground state from the activity
-    /// lifecycle, and the extras of a push the app was started with.
+    /// Keeps the app's active and foreground state from the activity lifecycle, and the extras of
+    /// a push the app was started with.
     /// </summary>
     [Application]
     public class MainApplication : Android.App.Application, Android.App.Application.IActivityLifecycleCallbacks
@@ -54,7 +53,6 @@ namespace LorbeRo.Droid
 
         public void OnActivityCreated(Activity activity, Bundle savedInstanceState)
         {
-            CrossCurrentActivity.Current.Activity = activity;
             GlobalSettings.ActivitiesCount++;
         }
 
@@ -65,7 +63,6 @@ namespace LorbeRo.Droid
 
         public void OnActivityStarted(Activity activity)
         {
-            CrossCurrentActivity.Current.Activity = activity;
             GlobalSettings.StartedActivitiesCount++;
         }
 
@@ -76,7 +73,6 @@ namespace LorbeRo.Droid
 
         public void OnActivityResumed(Activity activity)
         {
-            CrossCurrentActivity.Current.Activity = activity;
         }
 
         public void OnActivityPaused(Activity activity)
