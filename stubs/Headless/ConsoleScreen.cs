@@ -14,7 +14,7 @@ namespace Stubs.Headless
 {
     public class ConsoleScreen
     {
-        const string Help = "commands: tap N, type N text, pick N k, date N dd.MM.yyyy, toggle N, row N k, refresh N, toolbar k, tab k, menu, back, draw N x,y x,y ..., push title|text|key=value..., notification, quit";
+        const string Help = "commands: tap N, type N text (or a number for a slider), pick N k, date N dd.MM.yyyy, toggle N, row N k, refresh N, toolbar k, tab k, menu, back, draw N x,y x,y ..., push title|text|key=value..., notification, quit";
 
         public static ConsoleScreen Current { get; private set; }
 
@@ -161,6 +161,10 @@ namespace Stubs.Headless
                     }
                     else if (e is Editor editor)
                         editor.Text = arg;
+                    else if (e is Slider slider && double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+                        slider.Value = value;
+                    else if (e is Stepper stepper && double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                        stepper.Value = value;
                     else
                         done = false;
                     break;
@@ -431,9 +435,9 @@ namespace Stubs.Headless
                 case DatePicker datePicker:
                     return "date " + datePicker.Date.ToString("dd.MM.yyyy");
                 case Slider slider:
-                    return "slider " + slider.Value;
+                    return "slider " + slider.Value.ToString(CultureInfo.InvariantCulture);
                 case Stepper stepper:
-                    return "stepper " + stepper.Value;
+                    return "stepper " + stepper.Value.ToString(CultureInfo.InvariantCulture);
                 case ListView list:
                     return "list" + (list.IsRefreshing ? " (refreshing)" : "") + ":";
                 case ActivityIndicator busy:
