@@ -28,7 +28,7 @@ namespace Akavache
 
         public static string ApplicationName { get; set; }
 
-        /// <summary>Opened on first use (again after Shutdown, or when the phone's data folder changed).</summary>
+        /// <summary>Opened on first use, and again after Shutdown or when the phone's data folder was changed or wiped.</summary>
         public static SecureBlobCache Secure
         {
             get
@@ -36,7 +36,7 @@ namespace Akavache
                 // FilesDir is the data folder's "files" (Application.Context.FilesDir of stubs/Android).
                 var path = Path.Combine(Phone.Dir("files", "Secret"), "secret.db");
                 lock (Gate)
-                    return _secure != null && _secure.FileName == path ? _secure : _secure = new SecureBlobCache(path);
+                    return _secure != null && _secure.FileName == path && (File.Exists(path) || _secure.IsEmpty) ? _secure : _secure = new SecureBlobCache(path);
             }
         }
 
@@ -60,6 +60,15 @@ namespace Akavache
         readonly Dictionary<string, Entry> _entries = new Dictionary<string, Entry>();
 
         internal readonly string FileName;
+
+        internal bool IsEmpty
+        {
+            get
+            {
+                lock (_entries)
+                    return _entries.Count == 0;
+            }
+        }
 
         internal SecureBlobCache(string path)
         {
