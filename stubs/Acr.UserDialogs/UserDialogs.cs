@@ -32,6 +32,11 @@ namespace Acr.UserDialogs
 
         int _loading;
 
+        /// <summary>Dialogs go through the Forms pages, so no activity is needed.</summary>
+        public static void Init(Func<Android.App.Activity> topActivityFactory)
+        {
+        }
+
         public void ShowLoading(string title)
         {
             Interlocked.Exchange(ref _loading, 1);

@@ -66,5 +66,10 @@ namespace Plugin.Permissions
             }
             return results;
         }
+
+        /// <summary>Requests are answered on the console, so no Android result is awaited.</summary>
+        public void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+        }
     }
 }

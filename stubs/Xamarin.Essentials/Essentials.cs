@@ -1,6 +1,8 @@
-// Stands in for Xamarin.Essentials (the served package throws off a phone): experimental flags, distances, secure storage.
+// Stands in for Xamarin.Essentials (the served package throws off a phone and has no Android Platform): experimental flags, distances, secure storage.
 using System;
 using System.Threading.Tasks;
+using Android.App;
+using Android.OS;
 using Stubs;
 
 namespace Xamarin.Essentials
@@ -44,6 +46,19 @@ namespace Xamarin.Essentials
         {
             Prefs.Set(File, key, value);
             return Task.CompletedTask;
+        }
+    }
+
+    public static class Platform
+    {
+        /// <summary>None of the members here needs the activity.</summary>
+        public static void Init(Activity activity, Bundle bundle)
+        {
+        }
+
+        /// <summary>None of the members here asks for permissions.</summary>
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
         }
     }
 }
