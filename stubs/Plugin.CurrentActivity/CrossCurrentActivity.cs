@@ -1,7 +1,5 @@
-// Stands in for Plugin.CurrentActivity: the activity on top of the phone's activity stack.
-using System.Linq;
+// Stands in for Plugin.CurrentActivity: the current activity, kept by the app's activity lifecycle callbacks.
 using Android.App;
-using Stubs;
 
 namespace Plugin.CurrentActivity
 {
@@ -12,6 +10,6 @@ namespace Plugin.CurrentActivity
 
     public class CurrentActivityImplementation
     {
-        public Activity Activity => AndroidHost.Activities.LastOrDefault();
+        public Activity Activity { get; set; }
     }
 }
