@@ -328,7 +328,7 @@ namespace Stubs.Headless
             tools.Clear();
             screen = new StringBuilder();
             var title = chain.Where(p => !(p.Parent is TabbedPage) && !string.IsNullOrEmpty(p.Title)).Select(p => p.Title).LastOrDefault();
-            screen.AppendLine("=== " + title + (chain.OfType<FlyoutPage>().Any(f => f.IsPresented) ? " (menu)" : "") + " ===");
+            screen.AppendLine("=== " + (title ?? chain.LastOrDefault()?.GetType().Name) + (chain.OfType<FlyoutPage>().Any(f => f.IsPresented) ? " (menu)" : "") + " ===");
             var tabs = chain.OfType<TabbedPage>().FirstOrDefault();
             if (tabs != null)
                 screen.AppendLine("tabs: " + string.Join("  ", tabs.Children.Select((c, i) => i + 1 + (c == tabs.CurrentPage ? " [" + c.Title + "]" : " " + c.Title))));
