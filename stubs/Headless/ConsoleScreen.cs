@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,7 +14,7 @@ namespace Stubs.Headless
 {
     public class ConsoleScreen
     {
-        const string Help = "commands: tap N, type N text, pick N k, date N dd.MM.yyyy, toggle N, row N k, refresh N, toolbar k, tab k, menu, back, draw N x,y x,y ..., push title|text|key=value..., notification, quit";
+        const string Help = "commands: tap N, type N text (or a number for a slider), pick N k, date N dd.MM.yyyy, toggle N, row N k, refresh N, toolbar k, tab k, menu, back, draw N x,y x,y ..., push title|text|key=value..., notification, quit";
 
         public static ConsoleScreen Current { get; private set; }
 
@@ -79,9 +78,11 @@ namespace Stubs.Headless
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>Switches the phone off: the app's activities finish, then the main loop ends.</summary>
         public void Quit()
         {
-            AndroidHost.ToBack();
+            foreach (var activity in AndroidHost.Stack.ToArray().Reverse())
+                AndroidHost.Finish(activity);
             Phone.Print("(the phone is off)");
             MainLoop.Stop();
         }
@@ -123,7 +124,11 @@ namespace Stubs.Headless
                 return;
             }
             if (app == null)
+            {
+                if (line.Trim() == "quit")
+                    Quit();
                 return;
+            }
             if (AndroidHost.Stack.LastOrDefault()?.Started == false)
                 AndroidHost.Start();
             var words = line.Trim().Split(' ', 2);
@@ -136,8 +141,11 @@ namespace Stubs.Headless
             var flyout = chain.OfType<FlyoutPage>().FirstOrDefault();
             var tabs = chain.OfType<TabbedPage>().FirstOrDefault();
             var cells = (e as ListView)?.TemplatedItems;
-            var done = true;
-            switch (words[0])
+            var points = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(',')).Select(p => p.Length == 2
+                && double.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
+                && double.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y) ? new Point(x, y) : (Point?)null).ToList();
+            var done = !(e is VisualElement v) || v.IsEnabled;
+            switch (done ? words[0] : null)
             {
                 case "":
                     Text = null;
@@ -153,6 +161,10 @@ namespace Stubs.Headless
                     }
                     else if (e is Editor editor)
                         editor.Text = arg;
+                    else if (e is Slider slider && double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+                        slider.Value = value;
+                    else if (e is Stepper stepper && double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                        stepper.Value = value;
                     else
                         done = false;
                     break;
@@ -204,9 +216,8 @@ namespace Stubs.Headless
                     Back(flyout);
                     break;
                 case "draw":
-                    if (e is SignaturePad.Forms.SignaturePadView pad)
-                        pad.AddStroke(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(','))
-                            .Select(p => new Point(double.Parse(p[0], CultureInfo.InvariantCulture), double.Parse(p[1], CultureInfo.InvariantCulture))).ToList());
+                    if (e is SignaturePad.Forms.SignaturePadView pad && points.Count > 0 && points.All(p => p != null))
+                        pad.AddStroke(points.Select(p => p.Value).ToList());
                     else
                         done = false;
                     break;
@@ -222,6 +233,8 @@ namespace Stubs.Headless
                 case "quit":
                     Quit();
                     break;
+                case null:
+                    break;
                 default:
                     Phone.Print(Help);
                     break;
@@ -233,8 +246,6 @@ namespace Stubs.Headless
         /// <summary>A tap on a button, or on the nearest element (the element or a layout around it) that takes taps.</summary>
         bool Tap(Element e)
         {
-            if (e is VisualElement v && !v.IsEnabled)
-                return false;
             if (e is Button button)
             {
                 button.SendClicked();
@@ -317,7 +328,7 @@ namespace Stubs.Headless
             tools.Clear();
             screen = new StringBuilder();
             var title = chain.Where(p => !(p.Parent is TabbedPage) && !string.IsNullOrEmpty(p.Title)).Select(p => p.Title).LastOrDefault();
-            screen.AppendLine("=== " + title + (chain.OfType<FlyoutPage>().Any(f => f.IsPresented) ? " (menu)" : "") + " ===");
+            screen.AppendLine("=== " + (title ?? chain.LastOrDefault()?.GetType().Name) + (chain.OfType<FlyoutPage>().Any(f => f.IsPresented) ? " (menu)" : "") + " ===");
             var tabs = chain.OfType<TabbedPage>().FirstOrDefault();
             if (tabs != null)
                 screen.AppendLine("tabs: " + string.Join("  ", tabs.Children.Select((c, i) => i + 1 + (c == tabs.CurrentPage ? " [" + c.Title + "]" : " " + c.Title))));
@@ -424,9 +435,9 @@ namespace Stubs.Headless
                 case DatePicker datePicker:
                     return "date " + datePicker.Date.ToString("dd.MM.yyyy");
                 case Slider slider:
-                    return "slider " + slider.Value;
+                    return "slider " + slider.Value.ToString(CultureInfo.InvariantCulture);
                 case Stepper stepper:
-                    return "stepper " + stepper.Value;
+                    return "stepper " + stepper.Value.ToString(CultureInfo.InvariantCulture);
                 case ListView list:
                     return "list" + (list.IsRefreshing ? " (refreshing)" : "") + ":";
                 case ActivityIndicator busy:
