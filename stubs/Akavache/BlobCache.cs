@@ -36,7 +36,7 @@ namespace Akavache
                 // FilesDir is the data folder's "files" (Application.Context.FilesDir of stubs/Android).
                 var path = Path.Combine(Phone.Dir("files", "Secret"), "secret.db");
                 lock (Gate)
-                    return _secure != null && _secure.FileName == path && (File.Exists(path) || _secure.IsEmpty) ? _secure : _secure = new SecureBlobCache(path);
+                    return _secure != null && _secure.FileName == path && File.Exists(path) ? _secure : _secure = new SecureBlobCache(path);
             }
         }
 
@@ -61,20 +61,15 @@ namespace Akavache
 
         internal readonly string FileName;
 
-        internal bool IsEmpty
-        {
-            get
-            {
-                lock (_entries)
-                    return _entries.Count == 0;
-            }
-        }
-
         internal SecureBlobCache(string path)
         {
             FileName = path;
+            // The store's file exists from the moment it is opened, as a database file would.
             if (!File.Exists(path))
+            {
+                Save();
                 return;
+            }
             using (var reader = new BinaryReader(File.OpenRead(path)))
             {
                 for (var count = reader.ReadInt32(); count > 0; count--)
