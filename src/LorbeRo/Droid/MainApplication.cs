@@ -2,6 +2,7 @@ using System;
 using Android.App;
 using Android.OS;
 using Android.Runtime;
+using Plugin.CurrentActivity;
 using LorbeRo.Droid;
 using LorbeRo.Droid.Push;
 using Xamarin.Forms;
@@ -13,8 +14,8 @@ using Xamarin.Forms;
 namespace LorbeRo.Droid
 {
     /// <summary>
-    /// Keeps the app's active and foreground state from the activity lifecycle, and the extras of
-    /// a push the app was started with.
+    /// Keeps the current activity and the app's active and foreground state from the activity
+    /// lifecycle, and the extras of a push the app was started with.
     /// </summary>
     [Application]
     public class MainApplication : Android.App.Application, Android.App.Application.IActivityLifecycleCallbacks
@@ -53,6 +54,7 @@ namespace LorbeRo.Droid
 
         public void OnActivityCreated(Activity activity, Bundle savedInstanceState)
         {
+            CrossCurrentActivity.Current.Activity = activity;
             GlobalSettings.ActivitiesCount++;
         }
 
@@ -63,6 +65,7 @@ namespace LorbeRo.Droid
 
         public void OnActivityStarted(Activity activity)
         {
+            CrossCurrentActivity.Current.Activity = activity;
             GlobalSettings.StartedActivitiesCount++;
         }
 
@@ -73,6 +76,7 @@ namespace LorbeRo.Droid
 
         public void OnActivityResumed(Activity activity)
         {
+            CrossCurrentActivity.Current.Activity = activity;
         }
 
         public void OnActivityPaused(Activity activity)
