@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Security;
 using System.Net.Sockets;
 using FreshMvvm;
-using LorbeRo.Messages;
 using LorbeRo.PageModels;
 using LorbeRo.Services;
 using TaltaRex;
@@ -85,8 +84,8 @@ namespace LorbeRo
         }
 
         /// <summary>
-        /// Pushes the task's page on the task list's navigation, or keeps it when it is already
-        /// shown, and with openChat switches it to the chat tab.
+        /// Shows the task's page on the task list's navigation, pushing it unless it is already on
+        /// top, and with openChat switches it to the chat tab.
         /// </summary>
         public async void OpenOutTask(DocTask task, bool openChat)
         {
@@ -96,18 +95,16 @@ namespace LorbeRo
                 return;
             }
 
-            if (!(CurrentPageModel is NewTaskPageModel opened && opened.Task == task))
+            menuModel.ShowTaskListPage();
+            var navigation = (NavigationPage)menuModel.TaskListPage;
+            if (!(navigation.CurrentPage.GetModel() is NewTaskPageModel opened && opened.Task == task))
             {
-                menuModel.ShowTaskListPage();
-                var taskListModel = ((NavigationPage)menuModel.TaskListPage).RootPage.GetModel();
-                await taskListModel.CoreMethods.PushPageModel<NewTaskPageModel>(task, false, true);
+                await navigation.RootPage.GetModel().CoreMethods.PushPageModel<NewTaskPageModel>(task, false, true);
             }
 
             if (openChat)
             {
-                // Posted, so the page that has just been pushed has appeared and listens.
-                Device.BeginInvokeOnMainThread(() =>
-                    MessagingCenter.Send(new OpenTaskChatMessage { Task = task, TaskId = task.ID }, nameof(OpenTaskChatMessage)));
+                (navigation.CurrentPage.GetModel() as NewTaskPageModel)?.OpenChat();
             }
         }
 
