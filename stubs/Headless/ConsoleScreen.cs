@@ -14,7 +14,7 @@ namespace Stubs.Headless
 {
     public class ConsoleScreen
     {
-        const string Help = "commands: tap N, type N text, pick N k, date N dd.MM.yyyy, toggle N, row N k, refresh N, toolbar k, tab k, menu, back, draw N x,y x,y ..., push title|text|key=value..., notification, quit";
+        const string Help = "commands: tap N, type N text (or a number for a slider), pick N k, date N dd.MM.yyyy, toggle N, row N k, refresh N, toolbar k, tab k, menu, back, draw N x,y x,y ..., push title|text|key=value..., notification, quit";
 
         public static ConsoleScreen Current { get; private set; }
 
@@ -161,6 +161,10 @@ namespace Stubs.Headless
                     }
                     else if (e is Editor editor)
                         editor.Text = arg;
+                    else if (e is Slider slider && double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+                        slider.Value = value;
+                    else if (e is Stepper stepper && double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                        stepper.Value = value;
                     else
                         done = false;
                     break;
@@ -324,7 +328,7 @@ namespace Stubs.Headless
             tools.Clear();
             screen = new StringBuilder();
             var title = chain.Where(p => !(p.Parent is TabbedPage) && !string.IsNullOrEmpty(p.Title)).Select(p => p.Title).LastOrDefault();
-            screen.AppendLine("=== " + title + (chain.OfType<FlyoutPage>().Any(f => f.IsPresented) ? " (menu)" : "") + " ===");
+            screen.AppendLine("=== " + (title ?? chain.LastOrDefault()?.GetType().Name) + (chain.OfType<FlyoutPage>().Any(f => f.IsPresented) ? " (menu)" : "") + " ===");
             var tabs = chain.OfType<TabbedPage>().FirstOrDefault();
             if (tabs != null)
                 screen.AppendLine("tabs: " + string.Join("  ", tabs.Children.Select((c, i) => i + 1 + (c == tabs.CurrentPage ? " [" + c.Title + "]" : " " + c.Title))));
@@ -431,9 +435,9 @@ namespace Stubs.Headless
                 case DatePicker datePicker:
                     return "date " + datePicker.Date.ToString("dd.MM.yyyy");
                 case Slider slider:
-                    return "slider " + slider.Value;
+                    return "slider " + slider.Value.ToString(CultureInfo.InvariantCulture);
                 case Stepper stepper:
-                    return "stepper " + stepper.Value;
+                    return "stepper " + stepper.Value.ToString(CultureInfo.InvariantCulture);
                 case ListView list:
                     return "list" + (list.IsRefreshing ? " (refreshing)" : "") + ":";
                 case ActivityIndicator busy:
