@@ -51,7 +51,11 @@ namespace Stubs.Headless
         static void Enable(Element element)
         {
             if (element is VisualElement v)
+            {
+                if (v.IsPlatformEnabled)
+                    return;
                 v.IsPlatformEnabled = true;
+            }
             if (element is ScrollView sv)
                 sv.ScrollToRequested += (s, e) => ((IScrollViewController)sv).SendScrollFinished();
             foreach (var child in ((IElementController)element).LogicalChildren)
