@@ -16,6 +16,7 @@ namespace Stubs
     public static class AndroidHost
     {
         static Application application;
+        static object process;
         static FirebaseMessagingService messaging;
         static readonly List<Notification> shown = new List<Notification>();
 
@@ -30,11 +31,15 @@ namespace Stubs
         /// <summary>
         /// A tap on the app's icon. The first one starts the app's process: its [Application] class (OnCreate) and its
         /// messaging service; then the MainLauncher activity starts. When the app's task is in the background it comes back instead.
+        /// The process lives as long as the phone's main loop: after the phone was off, the app starts afresh.
         /// </summary>
         public static void Start() => MainLoop.Post(() =>
         {
-            if (application == null)
+            if (process != MainLoop.Queue)
             {
+                process = MainLoop.Queue;
+                Stack.Clear();
+                lock (shown) shown.Clear();
                 // Mono on Android answers SpecialFolder.Personal with the app's files folder.
                 System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Phone.Dir("files"));
                 var types = Phone.AppAssembly.GetTypes();
