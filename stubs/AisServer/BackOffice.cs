@@ -246,7 +246,7 @@ namespace AisServer
             switch (req.CODE)
             {
                 case "GetTaskList":
-                    return State.IncomingTasks(I(req, "AGENT_ID"), I(req, "LAST_ID") ?? 0).Select(TaskRow);
+                    return State.IncomingTasks(agent.USER.CLNID, I(req, "LAST_ID") ?? 0).Select(TaskRow);
                 case "Docs_GetLast":
                     return State.LastDocs(agent, I(req, "dcount") ?? 10);
                 case "Docs_Find":
@@ -254,7 +254,7 @@ namespace AisServer
                     return State.FindDocs(P(req, "doc_id"), D(req, "signdate_from", "dd.MM.yyyy"), D(req, "signdate_till", "dd.MM.yyyy"), P(req, "fam"), P(req, "im"), P(req, "ot"),
                         P(req, "npolis"), P(req, "enp"), D(req, "dr", "dd.MM.yyyy"), I(req, "dcount") ?? 100);
                 case "DocByEnp":
-                    return State.FindDocs(null, null, null, null, null, null, null, P(req, "P_ENP") ?? "-", null, 100);
+                    return State.Docs.Where(d => d.ENP == P(req, "P_ENP"));
                 case "GetPvpList":
                     return State.Seed.PVP;
                 case "GetAgentUpdates":

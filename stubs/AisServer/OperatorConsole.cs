@@ -61,7 +61,7 @@ namespace AisServer
                             break;
                         case "state":
                             var rest = words.Length > 2 ? words[2].Split(' ', 2) : new string[0];
-                            if (rest.Length == 0 || !Enum.TryParse<DocTaskState>(rest[0], true, out var newState) || !int.TryParse(words[1], out var id))
+                            if (rest.Length == 0 || !Enum.TryParse<DocTaskState>(rest[0], true, out var newState) || !Enum.IsDefined(newState) || !int.TryParse(words[1], out var id))
                             {
                                 throw new Exception("state <id> <состояние> [<оператор>; <телефон>]");
                             }
