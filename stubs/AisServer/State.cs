@@ -125,6 +125,11 @@ namespace AisServer
             }
             lastTaskId = Tasks.Max(t => t.ID);
             lastDocId = Docs.Max(d => d.ID.Value);
+            // The seed's dates move so that its latest application is signed today: the phone's
+            // search looks at the last month by default.
+            var shift = DateTime.Today - Docs.Max(d => d.SIGNDATE).Date;
+            Docs.ForEach(d => d.SIGNDATE += shift);
+            Tasks.ForEach(t => t.CREATE_DATE += shift);
         }
 
         public static string B64Md5(string text)
