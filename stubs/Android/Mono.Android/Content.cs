@@ -122,7 +122,7 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation { Portrait = 1 }
 
-    public enum LaunchMode { Multiple = 0, SingleTop = 1 }
+    public enum LaunchMode { SingleTop = 1 }
 
     public enum Permission { Denied = -1, Granted = 0 }
 

@@ -25,7 +25,6 @@ namespace Android.Graphics
             internal readonly SKColorType Type;
             Config(SKColorType type) { Type = type; }
             public static readonly Config Rgb565 = new Config(SKColorType.Rgb565);
-            public static readonly Config Argb8888 = new Config(SKColorType.Rgba8888);
         }
 
         public class CompressFormat
@@ -33,7 +32,6 @@ namespace Android.Graphics
             internal readonly SKEncodedImageFormat Format;
             CompressFormat(SKEncodedImageFormat format) { Format = format; }
             public static readonly CompressFormat Jpeg = new CompressFormat(SKEncodedImageFormat.Jpeg);
-            public static readonly CompressFormat Png = new CompressFormat(SKEncodedImageFormat.Png);
         }
 
         public static Bitmap CreateBitmap(int width, int height, Config config) =>
