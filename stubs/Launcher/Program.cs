@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Plugin.Settings;
@@ -26,6 +27,8 @@ namespace Launcher
         /// </summary>
         public static Task Start(string[] args, TextReader input, TextWriter output)
         {
+            // Android's runtime has the code pages (the protocol's cp1251) built in.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Phone.Out = output;
             Phone.AppAssembly = Assembly.Load("LorbeRo");
             var settings = new List<string[]>();
