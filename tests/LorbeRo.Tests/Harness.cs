@@ -90,6 +90,17 @@ namespace LorbeRo.Tests
             return OfficeLog.ToString();
         }
 
+        /// <summary>Waits until the phone's main thread has done the work posted to it so far.</summary>
+        public void Idle()
+        {
+            using var done = new ManualResetEventSlim();
+            MainLoop.Post(done.Set);
+            Assert.True(done.Wait(30000), "the phone's main thread is stuck");
+        }
+
+        /// <summary>A line on the back office's operator console.</summary>
+        public void Operator(string line) => new OperatorConsole(Office).Execute(line);
+
         /// <summary>The screen as printed last.</summary>
         public string Screen => ConsoleScreen.Current.Text;
 
@@ -113,7 +124,7 @@ namespace LorbeRo.Tests
         public string OpenRow(string text, string expect) => Do($"row {N("list")} {Row(text)}", expect);
 
         /// <summary>A picture file, as a camera or a gallery would hand it over.</summary>
-        public string Picture(int width = 300, int height = 400, SKEncodedImageFormat format = SKEncodedImageFormat.Png)
+        public string Picture(int width = 300, int height = 400)
         {
             using var bitmap = new SKBitmap(width, height);
             using (var canvas = new SKCanvas(bitmap))
@@ -121,23 +132,25 @@ namespace LorbeRo.Tests
                 canvas.Clear(SKColors.LightBlue);
                 canvas.DrawCircle(width / 2, height / 2, width / 3, new SKPaint { Color = SKColors.DarkRed });
             }
-            return Save(bitmap, format);
+            return Save(bitmap);
         }
 
         /// <summary>A picture of a QR or PDF417 code of the text, as the camera sees it.</summary>
-        public string Code(BarcodeFormat format, string text)
+        public string Code(BarcodeFormat format, string text, bool inverted = false)
         {
             var pixels = new BarcodeWriterPixelData { Format = format, Options = new EncodingOptions { Width = 600, Height = 300, Margin = 10 } }.Write(text);
+            for (var i = 0; inverted && i < pixels.Pixels.Length; i++)
+                pixels.Pixels[i] = i % 4 == 3 ? pixels.Pixels[i] : (byte)(255 - pixels.Pixels[i]);
             using var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888));
             Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
-            return Save(bitmap, SKEncodedImageFormat.Png);
+            return Save(bitmap);
         }
 
-        string Save(SKBitmap bitmap, SKEncodedImageFormat format)
+        string Save(SKBitmap bitmap)
         {
-            var file = Path.Combine(Directory.CreateDirectory(Path.Combine(Data, "in")).FullName, Guid.NewGuid().ToString("N") + "." + format.ToString().ToLower());
+            var file = Path.Combine(Directory.CreateDirectory(Path.Combine(Data, "in")).FullName, Guid.NewGuid().ToString("N") + ".png");
             using (var stream = File.Create(file))
-                bitmap.Encode(stream, format, 90);
+                bitmap.Encode(stream, SKEncodedImageFormat.Png, 100);
             return file;
         }
 

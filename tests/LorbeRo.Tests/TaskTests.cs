@@ -13,32 +13,10 @@ namespace LorbeRo.Tests
 
         public TaskTests()
         {
-            h.Start();
-            h.Login();
+            h.LogIn();
         }
 
         public void Dispose() => h.Dispose();
-
-        /// <summary>Opens the incoming task of the first application (СМИРНОВ).</summary>
-        void OpenTask()
-        {
-            h.Do("tab 1", "СМИРНОВ");
-            h.OpenRow("СМИРНОВ", "=== Задание ===");
-        }
-
-        void TakeClientPhoto()
-        {
-            h.On("Фото клиента", "tap", "Picture file");
-            h.Do(h.Picture(), "(image)");
-        }
-
-        void Sign()
-        {
-            h.On("Подпись клиента", "tap", "signature pad");
-            h.On("signature pad", "draw", "1 strokes", "10,10 50,80 120,20 200,90");
-            h.Do("back");
-            h.Shows(@"Подпись клиента \(tap\)\n *\d+\. \(image\)");
-        }
 
         [Fact]
         public void IncomingListGetsNewTasksOnRefresh()
@@ -54,16 +32,16 @@ namespace LorbeRo.Tests
         [Fact]
         public void TakesTheClientPhoto()
         {
-            OpenTask();
-            TakeClientPhoto();
+            h.OpenTask();
+            h.TakeClientPhoto();
             Assert.DoesNotContain("[ нет ]", h.Screen.Split("Подпись клиента")[0]);
         }
 
         [Fact]
         public void SignsAndViewsTheSignature()
         {
-            OpenTask();
-            Sign();
+            h.OpenTask();
+            h.Sign();
             h.Do($"tap {h.N("Подпись клиента") + 1}", "Открыть");
             var open = h.Do("Открыть", "[open] ");
             var file = open.Split("[open] ")[1].Split(" (image/*)")[0];
@@ -74,9 +52,9 @@ namespace LorbeRo.Tests
         [Fact]
         public void SavesTheTaskToTheStorage()
         {
-            OpenTask();
-            TakeClientPhoto();
-            Sign();
+            h.OpenTask();
+            h.TakeClientPhoto();
+            h.Sign();
             h.On("<Сохранить>", "tap", "Сохранить задание на диск ?");
             h.Do("Да", "Сохранено в: ");
             var dir = Path.Combine(h.Data, "sdcard", "SeldevanAgent", "1");
@@ -86,11 +64,11 @@ namespace LorbeRo.Tests
         [Fact]
         public void SendsTheTask()
         {
-            OpenTask();
+            h.OpenTask();
             h.On("<Отправить>", "tap", "Нечего отправлять ! Нету ни подписи, ни фото.");
             h.Do("ОК");
-            TakeClientPhoto();
-            Sign();
+            h.TakeClientPhoto();
+            h.Sign();
             h.On("<Отправить>", "tap", "Отправить задание ?");
             h.Do("Да", "Отправлено !");
             h.See("=== Задания");
@@ -100,6 +78,81 @@ namespace LorbeRo.Tests
                 Assert.Equal(new[] { "Sign", "Cln" }, h.Office.State.Blobs.Where(b => b.AGREEID == 1).Select(b => b.Info.PATH));
                 Assert.Equal(DocTaskState.Done, h.Office.State.Tasks.Single(t => t.ID == 1).STATE);
             }
+        }
+
+        /// <summary>A QR code of an application as the back office prints it: the fields, DES-encrypted with the app's key.</summary>
+        string Qr(string text)
+        {
+            using var des = System.Security.Cryptography.DES.Create();
+            des.Key = System.Text.Encoding.UTF8.GetBytes("YOUR_DES");
+            var bytes = des.EncryptCbc(System.Text.Encoding.UTF8.GetBytes(text), des.Key, System.Security.Cryptography.PaddingMode.Zeros);
+            return h.Code(ZXing.BarcodeFormat.QR_CODE, Convert.ToBase64String(bytes));
+        }
+
+        [Fact]
+        public void AddsATaskFromAQrCode()
+        {
+            h.Do("tab 1", "СМИРНОВ");
+            h.On("<Из QR>", "tap", "Picture file with the code");
+            h.Do(Qr("8^06.06.2025^5000008912345677^770004508^ФЕДОРОВА^ИРИНА^ПАВЛОВНА^08.08.1988^Новая"), "=== Задание ===");
+            Assert.Contains("ФЕДОРОВА ИРИНА ПАВЛОВНА", h.Screen);
+        }
+
+        [Fact]
+        public void RefusesQrCodesItCannotRead()
+        {
+            h.Do("tab 1", "СМИРНОВ");
+            h.On("<Из QR>", "tap", "Picture file with the code");
+            h.Do(h.Code(ZXing.BarcodeFormat.QR_CODE, "не шифр"), "Ошибка расшифровки QR кода");
+            h.Do("ОК");
+            h.On("<Из QR>", "tap", "Picture file with the code");
+            h.Do(Qr("8^06.06.2025^5000008912345677"), "Ошибка получения информации из QR кода");
+        }
+
+        [Fact]
+        public void SearchesApplicationsAndStartsPhotographing()
+        {
+            h.Do("tab 1", "СМИРНОВ");
+            h.On("<Поиск>", "tap", "ИСКАТЬ !");
+            h.On("фамилия", "type", "федор]", "федор");
+            h.On("<ИСКАТЬ !>", "tap", "Найдено 1 заявок");
+            h.OpenRow("ФЕДОРОВА", "Запустить фотографирование ?");
+            h.Do("Да", "=== Задание ===");
+            Assert.Contains("ФЕДОРОВА ИРИНА ПАВЛОВНА", h.Screen);
+        }
+
+        [Fact]
+        public void ShowsTheLastApplications()
+        {
+            h.Do("tab 1", "СМИРНОВ");
+            h.On("<Последние>", "tap", "Найдено 6 заявок");
+            Assert.Equal(1, h.Row("ФЕДОРОВА"));
+        }
+
+        [Fact]
+        public void RefusesATask()
+        {
+            h.OpenTask();
+            h.Do("toolbar 1", "Отказаться от задания");
+            h.Do("Отказаться от задания", "Вы действительно хотите отказаться от задания ?");
+            h.Do("Да", "Отказ выполнен");
+            h.See("=== Задания");
+            lock (h.Office.State)
+                Assert.Equal(DocTaskState.Canceled, h.Office.State.Tasks.Single(t => t.ID == 1).STATE);
+        }
+
+        [Fact]
+        public void LogsEventsAndTheErrorOfAFailedSend()
+        {
+            h.OpenTask();
+            h.TakeClientPhoto();
+            lock (h.Office.State)
+                h.Office.State.CancelTask(h.Office.State.Tasks.Single(t => t.ID == 1), null);
+            h.On("<Отправить>", "tap", "Отправить задание ?");
+            h.Do("Да", "Ошибка отправки таска: ");
+            var log = File.ReadAllText(Path.Combine(h.Data, "appcenter.log"));
+            Assert.Contains("Analytics login {UserName=agent1", log);
+            Assert.Contains("Задание 1 в состоянии Canceled нельзя завершить", log.Split("Crashes System.Exception: ")[1]);
         }
     }
 }

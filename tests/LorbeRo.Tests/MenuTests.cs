@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Xunit;
+
+namespace LorbeRo.Tests
+{
+    /// <summary>Jobs 26 to 33: the menu's pages and commands.</summary>
+    public class MenuTests : IDisposable
+    {
+        readonly Harness h = new Harness();
+
+        public MenuTests()
+        {
+            h.Start();
+            h.Login();
+            h.Do("menu", "Прикрепить подпись");
+        }
+
+        public void Dispose() => h.Dispose();
+
+        [Fact]
+        public void AttachesTheAgentsSignature()
+        {
+            h.OpenRow("Прикрепить подпись", "<Прикрепить>");
+            h.On("<Прикрепить>", "tap", "Вы действительно хотите прикрепить подпись ?");
+            h.Do("ОК", "Нечего отправлять");
+            h.Do("ОК");
+            h.On("signature pad", "draw", "1 strokes", "10,10 80,90 150,30");
+            h.On("<Прикрепить>", "tap", "Вы действительно хотите прикрепить подпись ?");
+            h.Do("ОК", "Отправлено !");
+            lock (h.Office.State)
+                Assert.Equal(1001, h.Office.State.Blobs.Single(b => b.Info.PATH == "Akt_Sign").CLNID);
+        }
+
+        [Fact]
+        public void SendsAPassportScan()
+        {
+            h.OpenRow("Сканировать паспорт", "<Сканировать>");
+            h.On("<Сканировать>", "tap", "Picture file");
+            h.Do(h.Picture(), "<Отправить>");
+            h.On("<Отправить>", "tap", "Отправить фото документа ?");
+            h.Do("ОК", "Отправлено !");
+            lock (h.Office.State)
+                Assert.NotNull(h.Office.State.Passports.Single().TASKID);
+        }
+
+        [Fact]
+        public void ShowsTheHelpAndExportsTheDatabase()
+        {
+            h.Do("menu", "Создайте новое задание");
+            h.Do("tab 1", "СМИРНОВ");
+            h.Do("menu", "Прикрепить подпись");
+            h.On("<Справка>", "tap", "ИНСТРУКЦИЯ");
+            Assert.Contains("1.0.0", h.Screen);
+            h.On("<отправить базу>", "tap", "agentDb.zip");
+            using var zip = ZipFile.OpenRead(Path.Combine(h.Data, "Download", "agentDb.zip"));
+            Assert.Contains("taskin_1", zip.Entries.Select(e => e.Name));
+        }
+
+        [Fact]
+        public void ShowsTheAgent()
+        {
+            h.On("<Агент>", "tap", "--- Агент\nИванов Иван Иванович\nИванов Иван Иванович");
+        }
+
+        [Fact]
+        public void LogsOut()
+        {
+            h.Do("menu", "(FloatingActionButtonView)");
+            h.On("(FloatingActionButtonView)", "tap", "Тип бланка");
+            h.Do("back", "Задание №");
+            h.Do("menu", "Сменить пользователя");
+            h.On("<Сменить пользователя>", "tap", "не отправленных исходящих заданий");
+            h.Do("Да", "=== LoginPage ===");
+            h.Seen("Выход: agent1");
+            h.Quit();
+            h.Start();
+            Assert.Contains("[Имя пользователя: ]", h.Screen);
+        }
+
+        [Fact]
+        public void ExitsKeepingTheCache()
+        {
+            h.On("<Выход>", "tap", "[loading done]");
+            h.Seen("Выход: agent1");
+            for (var i = 0; i < 100 && Stubs.AndroidHost.Activities.Any(); i++)
+                System.Threading.Thread.Sleep(50);
+            Assert.Empty(Stubs.AndroidHost.Activities);
+            h.Quit();
+            h.Start("Среднее время ожидания");
+            h.Do("tab 1", "СМИРНОВ");
+        }
+
+        [Fact]
+        public void SwitchesTheDeveloperMode()
+        {
+            h.On("switch off", "toggle", "<Тест пинга>");
+        }
+    }
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Linq;
+using TaltaRex.Models.TaskModels;
+using Xunit;
+
+namespace LorbeRo.Tests
+{
+    /// <summary>Jobs 13 and 15 to 23: outgoing tasks to the operators, their chat and the updates from the back office.</summary>
+    public class OutTaskTests : IDisposable
+    {
+        readonly Harness h = new Harness();
+
+        public void Dispose() => h.Dispose();
+
+        [Fact]
+        public void CreatesAnOutgoingTask()
+        {
+            h.LogIn();
+            h.NewOutTask(2);
+            h.On("номер ВС", "type", "Номер ВС должен содержать 9 цифр", "1234");
+            h.On("номер ВС", "type", "123456789]", "123456789");
+            Assert.DoesNotContain("9 цифр", h.Screen);
+            h.Do("back", "Задание №");
+            Assert.Contains("| New", h.Screen);
+        }
+
+        [Fact]
+        public void SendsAnOutgoingTask()
+        {
+            h.LogIn();
+            h.NewOutTask(1);
+            h.On("<Отправить>", "tap", "[Фото]");
+            h.TakeClientPhoto();
+            h.On("<Отправить>", "tap", "Отправить задание ?");
+            h.Do("Да", "Для Электронного полиса - подпись клиента обязательна");
+            h.Do("ОК");
+            h.Sign();
+            var id = h.SendOutTask();
+            lock (h.Office.State)
+            {
+                var task = h.Office.State.Tasks.Single(t => t.ID == id);
+                Assert.Equal((DocTaskState.InQueue, "Нужна помощь", 1), (task.STATE, task.NOTE, task.PARAMS.BLANKTYPEID));
+                Assert.Equal(new[] { "Sign", "Cln" }, h.Office.State.Blobs.Where(b => b.TASKID == id).Select(b => b.Info.PATH));
+            }
+        }
+
+        [Fact]
+        public void ChatsWithTheOperator()
+        {
+            h.LogIn(1);
+            var id = h.NewSentOutTask();
+            h.Operator($"msg {id} Пришлите паспорт");
+            h.OpenRow("Задание №", "Тип бланка");
+            h.Do("tab 3", "[Чат]");
+            h.Shows("Пришлите паспорт");
+            h.On("Напишите сообщение", "type", "Отправляю]", "Отправляю");
+            h.On("(image md-send)", "tap", "| Отправляю");
+            h.On("(image md-add-a-photo)", "tap", "Picture file");
+            h.Do(h.Picture(), "| (image)");
+            var file = System.IO.Path.Combine(h.Data, "note.txt");
+            System.IO.File.WriteAllText(file, "полис");
+            h.On("(image md-attach-file)", "tap", "File to pick");
+            h.Do(file, "note.txt");
+            h.Seen("note.txt");
+            lock (h.Office.State)
+            {
+                var sent = h.Office.State.Messages.Where(m => m.TASK_ID == id).Skip(1).ToList();
+                Assert.Equal(new[] { "Отправляю", null, null }, sent.Select(m => m.Text));
+                Assert.Equal("полис", System.Text.Encoding.UTF8.GetString(sent[2].Bytes));
+                Assert.True(sent[1].Bytes.Length > 0);
+            }
+        }
+
+        [Fact]
+        public void CallsTheOperator()
+        {
+            h.LogIn(1);
+            var id = h.NewSentOutTask();
+            h.Operator($"state {id} InProcessing Ольга; +79001234567");
+            h.Shows("InProcessing");
+            h.OpenRow("Задание №", "Тип бланка");
+            h.Do("toolbar 1", "Позвонить оператору");
+            h.Do("Позвонить оператору", "Позвонить оператору на номер +79001234567 ?");
+            h.Do("Да", "[call] +79001234567");
+        }
+
+        [Fact]
+        public void ClosesAProcessedTask()
+        {
+            h.LogIn(1);
+            var id = h.NewSentOutTask();
+            h.Operator($"state {id} Processed Ольга; +79001234567");
+            h.Shows("Processed");
+            h.OpenRow("Задание №", "Тип бланка");
+            h.Do("toolbar 1", "Завершить");
+            h.Do("Завершить", "Завершить задание ?");
+            h.Do("Да", "Задание завершено");
+            h.See("Список заданий пуст");
+            lock (h.Office.State)
+                Assert.Equal(DocTaskState.Done, h.Office.State.Tasks.Single(t => t.ID == id).STATE);
+        }
+
+        [Fact]
+        public void DeletesALocalTask()
+        {
+            h.LogIn();
+            h.NewOutTask();
+            h.Do("toolbar 1", "Удалить задание");
+            h.Do("Удалить задание", "1. Да");
+            h.Do("Да", "Удалено");
+            h.See("Список заданий пуст");
+            h.Quit();
+            h.Start("Список заданий пуст");
+        }
+
+        [Fact]
+        public void RefreshesATaskByHand()
+        {
+            h.LogIn();
+            var id = h.NewSentOutTask();
+            h.Operator($"state {id} InProcessing Ольга; +79001234567");
+            h.OpenRow("Задание №", "Тип бланка");
+            h.Do("toolbar 1", "Обновить");
+            h.Do("Обновить");
+            h.Do("back", "InProcessing | Ольга");
+        }
+
+        [Fact]
+        public void GetsUpdatesInTheBackground()
+        {
+            h.LogIn(1);
+            var id = h.NewSentOutTask();
+            h.Operator($"state {id} InProcessing Ольга; +79001234567");
+            h.Operator($"msg {id} Пришлите паспорт");
+            h.Operator("stat 20 15 7 1:05");
+            h.Shows(@"InProcessing \| Ольга \| 1");
+            h.Shows("1:05");
+        }
+
+        [Fact]
+        public void ShowsAPushAndOpensItsTask()
+        {
+            h.LogIn();
+            var id = h.NewSentOutTask();
+            h.Operator($"msg {id} Пришлите паспорт");
+            h.Do($"push Новое сообщение|Оператор ответил|my={{\"Action\":2,\"TASKID\":{id}}}", "[notification] Новое сообщение: Оператор ответил");
+            h.Do("notification", "[Чат]");
+            h.Shows("Пришлите паспорт");
+        }
+    }
+}
