@@ -19,6 +19,14 @@ namespace LorbeRo.Pages
             (BindingContext as BasePageModel)?.RaisePropertyChangedPublic("VsErrorVisible");
         }
 
+        protected override void OnCurrentPageChanged()
+        {
+            base.OnCurrentPageChanged();
+            // The photo slots follow the parameters chosen on the first tab.
+            if (Children.IndexOf(CurrentPage) == 1)
+                (BindingContext as NewTaskPageModel)?.ReSetTaskPhotos();
+        }
+
         /// <summary>
         /// Builds a fresh cell each time it is called, so every row gets its own controls; the
         /// binding context is expected to expose StepName, ResizedBytes and IsEmpty.
