@@ -14,7 +14,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using LorbeRo.Models;
 using LorbeRo.Models.ChatModels;
 using LorbeRo.Models.TaskModels;
 using Newtonsoft.Json;
