@@ -37,6 +37,11 @@ namespace Stubs.Headless
         public static void LoadApplication(Application app)
         {
             app.DescendantAdded += (s, e) => Enable(e.Element);
+            app.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage) && app.MainPage != null)
+                    Enable(app.MainPage);
+            };
             app.ModalPushing += (s, e) =>
             {
                 Enable(e.Modal);
