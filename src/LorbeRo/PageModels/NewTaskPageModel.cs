@@ -306,11 +306,12 @@ namespace LorbeRo.PageModels
 
         public async Task OnGetNewMessage(ChatMessage message)
         {
+            if (message.TASK_ID != Task?.ID) return;
             // The add runs on the main thread because the message may arrive from a background
             // thread and Messages is bound to the UI.
             Device.BeginInvokeOnMainThread(() =>
             {
-                Messages.Add(message);
+                if (!Messages.Contains(message)) Messages.Add(message);
                 MessagingCenter.Send(new AddChatMessageByMeMessage() { ChatMessage = message }, "AddChatMessageByMeMessage");
             });
         }

@@ -287,7 +287,7 @@ namespace LorbeRo.PageModels
                         for (int i = 0; i < msgs.Count; i++)
                         {
                             ChatMessage msg = msgs[i];
-                            item.Messages.Add(msg);
+                            if (item.Messages.All(m => m.ID != msg.ID)) item.Messages.Add(msg);
                         }
                         all++;
                         if (all == 2)

@@ -664,7 +664,7 @@ namespace TaltaRex.Services
             bool wasNull = _taskListOut == null;
             int? curListCount = _taskListOut?.Count;
 
-            if (_taskListOut == null)
+            if (_taskListOut == null || !_taskListOut.Any())
             {
                 await GetCacheOut();
                 if (_taskListOut != null && _taskListOut.Any())
