@@ -57,45 +57,25 @@ namespace Acr.UserDialogs
 
         public Task AlertAsync(string message, string title, string okText = null)
         {
-            return Device.InvokeOnMainThreadAsync(() => TopPage().DisplayAlert(title, message, okText ?? "OK"));
+            return Device.InvokeOnMainThreadAsync(() => TopPage.Current.DisplayAlert(title, message, okText ?? "OK"));
         }
 
         public Task<bool> ConfirmAsync(string message, string title, string okText, string cancelText)
         {
-            return Device.InvokeOnMainThreadAsync(() => TopPage().DisplayAlert(title, message, okText, cancelText));
+            return Device.InvokeOnMainThreadAsync(() => TopPage.Current.DisplayAlert(title, message, okText, cancelText));
         }
 
         /// <summary>Gives the text of the button chosen.</summary>
         public Task<string> ActionSheetAsync(string title, string cancel, string destructive, CancellationToken? cancelToken, params string[] buttons)
         {
-            return Device.InvokeOnMainThreadAsync(() => TopPage().DisplayActionSheet(title, cancel, destructive, buttons));
+            return Device.InvokeOnMainThreadAsync(() => TopPage.Current.DisplayActionSheet(title, cancel, destructive, buttons));
         }
 
         public async Task<PromptResult> PromptAsync(string message, string title, string okText, string cancelText, string placeholder, InputType inputType)
         {
             var keyboard = inputType == InputType.Number ? Keyboard.Numeric : Keyboard.Default;
-            var value = await Device.InvokeOnMainThreadAsync(() => TopPage().DisplayPromptAsync(title, message, okText, cancelText, placeholder, -1, keyboard));
+            var value = await Device.InvokeOnMainThreadAsync(() => TopPage.Current.DisplayPromptAsync(title, message, okText, cancelText, placeholder, -1, keyboard));
             return new PromptResult(value != null, value ?? string.Empty);
-        }
-
-        /// <summary>The page the user sees: the last modal page, else the main page, down through details, navigation and tabs.</summary>
-        static Page TopPage()
-        {
-            var page = Application.Current.MainPage;
-            var modals = page.Navigation.ModalStack;
-            if (modals.Count > 0)
-                page = modals[modals.Count - 1];
-            while (true)
-            {
-                if (page is MasterDetailPage masterDetail)
-                    page = masterDetail.Detail;
-                else if (page is NavigationPage navigation)
-                    page = navigation.CurrentPage;
-                else if (page is TabbedPage tabbed && tabbed.CurrentPage != null)
-                    page = tabbed.CurrentPage;
-                else
-                    return page;
-            }
         }
     }
 }
