@@ -67,7 +67,7 @@ namespace LorbeRo.Tests
         }
 
         /// <summary>Waits until the phone has printed the text since the last line typed.</summary>
-        public string See(string text, int timeoutMs = 30000)
+        public string See(string text, int timeoutMs = 20000)
         {
             if (!output.WaitFor(text, mark, timeoutMs))
                 Assert.Fail($"no \"{text}\" on the phone; after the last line it printed:\n{output.ToString().Substring(mark)}");
@@ -77,7 +77,7 @@ namespace LorbeRo.Tests
         /// <summary>Waits until the screen holds the pattern (a regular expression); returns the screen.</summary>
         public string Shows(string pattern)
         {
-            for (var end = DateTime.UtcNow.AddSeconds(30); !Regex.IsMatch(Screen ?? "", pattern); Thread.Sleep(20))
+            for (var end = DateTime.UtcNow.AddSeconds(20); !Regex.IsMatch(Screen ?? "", pattern); Thread.Sleep(20))
                 if (DateTime.UtcNow > end)
                     Assert.Fail($"the screen does not show /{pattern}/:\n{Screen}");
             return Screen;

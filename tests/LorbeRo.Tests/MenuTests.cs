@@ -97,6 +97,9 @@ namespace LorbeRo.Tests
         public void SwitchesTheDeveloperMode()
         {
             h.On("switch off", "toggle", "<Тест пинга>");
+            h.Do("menu", "(FloatingActionButtonView)");
+            h.NewOutTask();
+            h.Do("back", "NOTE: Нужна помощь");
         }
     }
 }

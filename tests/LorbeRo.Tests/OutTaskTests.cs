@@ -45,6 +45,21 @@ namespace LorbeRo.Tests
         }
 
         [Fact]
+        public void TakesStepPhotos()
+        {
+            h.LogIn();
+            h.NewOutTask();
+            h.On("1 Работающий", "pick", "Ребёнок  (", "3");
+            h.Do("tab 2", "Свидетельство о рождении");
+            Assert.DoesNotContain("Доверенность представителя", h.Screen);
+            h.OpenRow("Свидетельство о рождении", "Picture file");
+            h.Do(h.Picture(), "Свидетельство о рождении | (image)");
+            var id = h.SendOutTask();
+            lock (h.Office.State)
+                Assert.Single(h.Office.State.Blobs, b => b.TASKID == id);
+        }
+
+        [Fact]
         public void ChatsWithTheOperator()
         {
             h.LogIn(1);

@@ -33,34 +33,29 @@ namespace LorbeRo.Tests
             return h.Do(code, expect);
         }
 
+        /// <summary>The application comes from the policy's code, from the last applications or from a search.</summary>
         [Fact]
-        public void IssuesAPolicyFromItsCode()
+        public void IssuesPolicies()
         {
             Scan(Pdf417(7700001234567895), "СМИРНОВ АЛЕКСЕЙ ПЕТРОВИЧ");
-            h.On("<Выдать полис>", "tap", "Выдать полис ?");
-            h.Do("Да", "Полис выдан !");
-            lock (h.Office.State)
-                Assert.Equal("3", h.Office.State.Docs.Single(d => d.ID == 1).STATE);
-        }
-
-        [Fact]
-        public void IssuesAPolicyOfALastApplication()
-        {
+            Issue();
             h.On("<Последние>", "tap", "Найдено 6 заявок");
             h.OpenRow("ФЕДОРОВА", "ФЕДОРОВА ИРИНА ПАВЛОВНА");
-            h.On("<Выдать полис>", "tap", "Выдать полис ?");
-            h.Do("Да", "Полис выдан !");
-        }
-
-        [Fact]
-        public void IssuesAPolicyOfAFoundApplication()
-        {
+            Issue();
             h.On("<Поиск>", "tap", "ИСКАТЬ !");
             h.On("[ЕНП:", "type", "7700002234567810]", "7700002234567810");
             h.On("<ИСКАТЬ !>", "tap", "Найдено 1 заявок");
             h.OpenRow("КУЗНЕЦОВА", "КУЗНЕЦОВА ОЛЬГА ВИКТОРОВНА");
+            Issue();
+            lock (h.Office.State)
+                Assert.Equal(new[] { 1, 2, 8 }, h.Office.State.Docs.Where(d => d.STATE == "3" && d.ID != 6).Select(d => d.ID.Value).OrderBy(i => i));
+        }
+
+        void Issue()
+        {
             h.On("<Выдать полис>", "tap", "Выдать полис ?");
             h.Do("Да", "Полис выдан !");
+            h.Shows(@"^(?![\s\S]*<Выдать полис>)[\s\S]*<Из QR>");
         }
 
         [Fact]

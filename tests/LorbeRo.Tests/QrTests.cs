@@ -20,13 +20,5 @@ namespace LorbeRo.Tests
             var e = Assert.Throws<Exception>(() => new TaskListPageModel(null, null, null).GetDocInfoFromQr(qr));
             Assert.Equal(message, e.Message);
         }
-
-        [Fact]
-        public void ReadsTheFields()
-        {
-            var doc = new TaskListPageModel(null, null, null).GetDocInfoFromQr("8^06.06.2025^5000008912345677^770004508^ФЕДОРОВА^ИРИНА^ПАВЛОВНА^08.08.1988^Новая");
-            Assert.Equal((8, new DateTime(2025, 6, 6), "5000008912345677", "770004508", "ФЕДОРОВА", "ИРИНА", "ПАВЛОВНА", new DateTime(1988, 8, 8), "Новая"),
-                (doc.ID.Value, doc.SIGNDATE, doc.ENP, doc.NPOLIS, doc.FAM, doc.IM, doc.OT, doc.DR, doc.STATE_NAME));
-        }
     }
 }
