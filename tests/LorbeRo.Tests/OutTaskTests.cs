@@ -13,6 +13,15 @@ namespace LorbeRo.Tests
         public void Dispose() => h.Dispose();
 
         [Fact]
+        public void OutgoingListShowsTheOperatorsStatistics()
+        {
+            h.LogIn();
+            h.Shows(@"Всего операторов\n *\d+\. 12\n *\d+\. Свободно\n *\d+\. 4\n *\d+\. В ожидании\n *\d+\. 9\n *\d+\. Среднее время ожидания\n *\d+\. 3:20");
+            h.Operator("stat 20 15 7 1:05");
+            h.On("list", "refresh", "1:05");
+        }
+
+        [Fact]
         public void CreatesAnOutgoingTask()
         {
             h.LogIn();
@@ -147,9 +156,7 @@ namespace LorbeRo.Tests
             var id = h.NewSentOutTask();
             h.Operator($"state {id} InProcessing Ольга; +79001234567");
             h.Operator($"msg {id} Пришлите паспорт");
-            h.Operator("stat 20 15 7 1:05");
             h.Shows(@"InProcessing \| Ольга \| 1");
-            h.Shows("1:05");
         }
 
         [Fact]
