@@ -21,7 +21,7 @@ namespace LorbeRo.Tests
         public readonly BackOffice Office;
         /// <summary>What the back office printed (its log and its operator console's answers).</summary>
         public readonly PhoneOutput OfficeLog = new PhoneOutput();
-        public readonly string Data = Path.Combine(Path.GetTempPath(), "lorbero-test-" + Guid.NewGuid().ToString("N"));
+        public readonly string Data = Path.Combine(AppContext.BaseDirectory, "phones", Guid.NewGuid().ToString("N"));
         PhoneInput input;
         PhoneOutput output;
         Task off;
