@@ -553,10 +553,11 @@ namespace LorbeRo.PageModels
             {
                 // A task counts as unsent when it is outgoing and either not yet real or still has
                 // blobs waiting to be sent.
-                if (notSavedTasks.Count(task =>
+                var unsent = notSavedTasks.Count(task =>
                         task.Direction == TaskDirection.Out &&
-                        (!task.IsReal || task.GetBlobsForSend().Any())) > 0)
-                    addStr = "Имеется " + addStr + " не отправленных исходящих заданий. " + 
+                        (!task.IsReal || task.GetBlobsForSend().Any()));
+                if (unsent > 0)
+                    addStr = "Имеется " + unsent + " не отправленных исходящих заданий. " + 
                              "При выходе все неотправленные задания будут утеряны. ";
             }
           
