@@ -1,5 +1,6 @@
 using Xamarin.Forms;
 using LorbeRo.Converters;
+using LorbeRo.PageModels;
 using TaltaRex.Models.TaskModels;
 
 namespace LorbeRo.CustomCells {
@@ -11,16 +12,7 @@ namespace LorbeRo.CustomCells {
             "PlcParams.PHONE", "PlcParams.VS", "PlcParams.DESCRIPTION", "NOTE", "Messages.Count"
         };
 
-        private readonly DataTemplate taskDataTemplate;
-        private readonly DataTemplate devTaskDataTemplate;
-
-        /// <summary>
-        /// Both templates are built once and shared by every row.
-        /// </summary>
-        public TaskOutItemTemplateSelector () {
-            taskDataTemplate = new DataTemplate(() => CreateCell(false));
-            devTaskDataTemplate = new DataTemplate(() => CreateCell(true));
-        }
+        private readonly DataTemplate taskDataTemplate = new DataTemplate(CreateCell);
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container) {
 
@@ -28,20 +20,15 @@ namespace LorbeRo.CustomCells {
             if (!(item is DocTask)) {
                 return null;
             }
-
-            // Rows made before developer mode is switched keep their template until the list is
-            // filled again.
-            if (Base.Current.DevMode) {
-                return devTaskDataTemplate;
-            }
             return taskDataTemplate;
         }
 
         /// <summary>
         /// A row: the task's number and date, its state, its operator with the count of unread
-        /// messages.
+        /// messages; the developer lines show while the list's DevMode is on, and the row grows and
+        /// shrinks with them.
         /// </summary>
-        private static ViewCell CreateCell(bool devMode) {
+        private static ViewCell CreateCell() {
             var date = NewLabel("CREATE_DATE", new DateTimeToStringConverter());
             date.HorizontalOptions = LayoutOptions.EndAndExpand;
 
@@ -64,13 +51,21 @@ namespace LorbeRo.CustomCells {
                 }
             };
 
-            if (devMode) {
-                foreach (var field in DevFields) {
-                    layout.Children.Add(NewLabel(field, stringFormat: field + ": {0}"));
-                }
+            var devLines = new StackLayout { Spacing = 0 };
+            foreach (var field in DevFields) {
+                devLines.Children.Add(NewLabel(field, stringFormat: field + ": {0}"));
             }
+            devLines.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(TaskListPageModel.DevMode),
+                source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(TaskListPageModel))));
+            layout.Children.Add(devLines);
 
-            return new ViewCell { View = layout };
+            var cell = new ViewCell { View = layout };
+            devLines.PropertyChanged += (sender, e) => {
+                if (e.PropertyName == nameof(VisualElement.IsVisible)) {
+                    cell.ForceUpdateSize();
+                }
+            };
+            return cell;
         }
 
         private static Label NewLabel(string path, IValueConverter converter = null, string stringFormat = null) {
