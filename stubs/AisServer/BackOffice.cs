@@ -277,22 +277,18 @@ namespace AisServer
 
         /// <summary>
         /// State changes and operator messages newer than the phone's, on the user's outgoing tasks from
-        /// minTaskId on, and the operators' statistics when the session has not had them yet; nothing
-        /// when there is nothing new.
+        /// minTaskId on, and the operators' statistics as they are now (a live figure, sent with every reply).
         /// </summary>
         IEnumerable<object> Updates(Session session, int stateLastId, int msgLastId, int minTaskId)
         {
             var tasks = State.Tasks.Where(t => t.DIRECTION == TaskDirection.Out && t.AGENTID == session.Agent.USER.CLNID && t.ID >= minTaskId).Select(t => t.ID).ToList();
             var states = State.StateLog.Where(l => l.ID > stateLastId && tasks.Contains(l.TASK_ID)).ToList();
             var messages = State.Messages.Where(m => m.ID > msgLastId && m.Direction == ChatMessageDirection.Incoming && tasks.Contains(m.TASK_ID.Value)).ToList();
-            var stat = session.StatVersion < State.StatVersion ? State.Stat : null;
-            session.StatVersion = State.StatVersion;
-            if (!states.Any() && !messages.Any() && stat == null)
+            if (states.Any() || messages.Any())
             {
-                return new object[0];
+                Out.WriteLine($"-> {session.Agent.LOGIN}: состояний {states.Count}, сообщений {messages.Count}");
             }
-            Out.WriteLine($"-> {session.Agent.LOGIN}: состояний {states.Count}, сообщений {messages.Count}" + (stat != null ? ", статистика" : ""));
-            return new[] { new AgentUpdates { STATES = states, MESSAGES = messages, STAT = stat } };
+            return new[] { new AgentUpdates { STATES = states, MESSAGES = messages, STAT = State.Stat } };
         }
 
         object Sql(ARequest req, string proc, Session session)

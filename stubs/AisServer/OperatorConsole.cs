@@ -91,7 +91,6 @@ namespace AisServer
                                 s.ReadyCount = int.Parse(v[2]);
                                 s.FreeCount = int.Parse(v[3]);
                                 s.AvgWaitTime = v[4];
-                                state.StatVersion++;
                             }
                             o.WriteLine($"Операторов всего {s.TotalCount}, готовы {s.ReadyCount}, свободны {s.FreeCount}, среднее ожидание {s.AvgWaitTime}");
                             break;

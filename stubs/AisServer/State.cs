@@ -37,7 +37,6 @@ namespace AisServer
         public Agent Agent;
         public string DeviceId;
         public bool Ended;
-        public int StatVersion;
     }
 
     /// <summary>
@@ -109,8 +108,6 @@ namespace AisServer
         public List<BlobRec> Blobs = new List<BlobRec>();
         public List<PassportRec> Passports = new List<PassportRec>();
         public TextWriter Out;
-        /// <summary>Rises with every change of the operators' statistics.</summary>
-        public int StatVersion = 1;
 
         int lastLogId, lastStateLogId, lastMsgId, lastBlobId, lastPassportId, lastTaskId, lastDocId;
         readonly Random random = new Random();

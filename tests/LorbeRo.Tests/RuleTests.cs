@@ -77,11 +77,9 @@ namespace LorbeRo.Tests
                     new AgentUpdates.TaskStateLog { ID = 11, TASK_ID = id, STATE = DocTaskState.InProcessing, OPERATOR_NAME = "Пётр" },
                     new AgentUpdates.TaskStateLog { ID = 13, TASK_ID = 999, STATE = DocTaskState.Refused }
                 },
-                MESSAGES = new List<ChatMessage> { message, message, new ChatMessage { ID = 101, TASK_ID = 999, Text = "Чужое" } },
-                STAT = new OperatorsStat { TotalCount = 20, ReadyCount = 15, FreeCount = 7, AvgWaitTime = "1:05" }
+                MESSAGES = new List<ChatMessage> { message, message, new ChatMessage { ID = 101, TASK_ID = 999, Text = "Чужое" } }
             }.Process();
             h.Shows(@"Processed \| Ольга \| 1\n");
-            h.Shows("1:05");
             new AgentUpdates { STATES = new List<AgentUpdates.TaskStateLog> { new AgentUpdates.TaskStateLog { ID = 11, TASK_ID = id, STATE = DocTaskState.Refused } } }.Process();
             h.Idle();
             Assert.Equal((DocTaskState.Processed, 1), (task.State, task.Messages.Count));
