@@ -144,7 +144,7 @@ namespace Stubs.Headless
             var points = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(',')).Select(p => p.Length == 2
                 && double.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
                 && double.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y) ? new Point(x, y) : (Point?)null).ToList();
-            var done = !(e is VisualElement v) || v.IsEnabled;
+            var done = words[0] == "tab" || words[0] == "toolbar" || Enabled(e);
             switch (done ? words[0] : null)
             {
                 case "":
@@ -242,6 +242,9 @@ namespace Stubs.Headless
             if (!done)
                 Phone.Print("(can't do that: " + line + ")");
         }
+
+        /// <summary>As on Android, an element takes no input while it or a layout or page around it is disabled.</summary>
+        static bool Enabled(Element e) => !(e is VisualElement v) || v.IsEnabled && Enabled(v.Parent);
 
         /// <summary>A tap on a button, or on the nearest element (the element or a layout around it) that takes taps.</summary>
         bool Tap(Element e)
@@ -366,7 +369,7 @@ namespace Stubs.Headless
                 items.Add(e);
                 var interactive = !(e is Label || e is Image || e is ActivityIndicator);
                 screen.AppendLine($"{items.Count,2}. {shown}" + (tappable ? " (tap)" : "")
-                    + (interactive && !((VisualElement)e).IsEnabled ? " (disabled)" : ""));
+                    + (interactive && !Enabled(e) ? " (disabled)" : ""));
                 if (e is ListView list)
                     Rows(list);
                 return;
