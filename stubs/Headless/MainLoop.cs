@@ -26,7 +26,10 @@ namespace Stubs.Headless
 
         internal static BlockingCollection<Action> Queue => queue;
 
-        /// <summary>Runs posted work on the calling thread until Stop.</summary>
+        /// <summary>
+        /// Runs posted work on the calling thread until Stop. As on Android, an exception that no code catches ends the
+        /// process, after the handlers of AppDomain.UnhandledException ran.
+        /// </summary>
         public static void Run()
         {
             var q = queue;
@@ -34,16 +37,10 @@ namespace Stubs.Headless
             SynchronizationContext.SetSynchronizationContext(new Context(q));
             while (!q.IsAddingCompleted && q.TryTake(out var action, Timeout.Infinite))
             {
-                Do(action);
+                action();
                 if (q.Count == 0 && !q.IsAddingCompleted)
-                    Do(() => Idle?.Invoke());
+                    Idle?.Invoke();
             }
-        }
-
-        static void Do(Action action)
-        {
-            try { action(); }
-            catch (Exception e) { Phone.Print("error: " + e); }
         }
 
         /// <summary>Ends Run; a later Run starts with an empty queue.</summary>

@@ -110,6 +110,8 @@ namespace LorbeRo.Droid
 
             base.OnCreate(bundle);
 
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
+            TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
             CrossVersionTracking.Current.Track();
 
             // The lambda reads Forms.Context each time it runs, so it is only used after

@@ -513,7 +513,7 @@ namespace LorbeRo.PageModels
         {
             System.Threading.Tasks.Task.Run(async () =>
             {
-                foreach (var message in Messages)
+                foreach (var message in Messages ?? Task.Messages)
                 {
                     // Caches only incoming messages with an ID that were not yet viewed when the
                     // chat was initialised.
