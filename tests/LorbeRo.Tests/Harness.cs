@@ -1,6 +1,8 @@
 // Test rig: the back office and the phone in this process; the phone is driven through its console screen as a user drives it.
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -25,6 +27,8 @@ namespace LorbeRo.Tests
         PhoneInput input;
         PhoneOutput output;
         Task off;
+        /// <summary>The phone's process, when it runs in its own.</summary>
+        public Process Process;
         int mark;
         bool granted;
 
@@ -40,15 +44,28 @@ namespace LorbeRo.Tests
             Office.Start();
         }
 
-        /// <summary>Switches the phone on (its data folder stays between starts) and waits for the first page.</summary>
-        public string Start(string expect = "=== LoginPage ===")
+        /// <summary>
+        /// Switches the phone on (its data folder stays between starts) and waits for the first page; with process, the
+        /// phone runs as the README starts it, in a process of its own.
+        /// </summary>
+        public string Start(string expect = "=== LoginPage ===", bool process = false)
         {
             // A phone switched on again runs a new process on Android: no subscriber of the last run hears Forms' messages.
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).Invoke(MessagingCenter.Instance, null);
             input = new PhoneInput();
             output = new PhoneOutput();
             mark = 0;
-            off = Launcher.Program.Start(new[] { "--data", Data, "aishost_key=::1", "passporturl_key=https://localhost:8043/ords/rest/bot/" }, input, output);
+            var args = new[] { "--data", Data, "aishost_key=::1", "passporturl_key=https://localhost:8043/ords/rest/bot/" };
+            if (!process)
+            {
+                off = Launcher.Program.Start(args, input, output);
+                return See(expect);
+            }
+            var start = new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "Launcher.dll") }.Concat(args))
+                { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            Process = Process.Start(start);
+            Task.Run(() => { for (int c; (c = Process.StandardOutput.Read()) >= 0;) output.Write((char)c); });
+            Task.Run(() => { for (string line; (line = input.ReadLine()) != null;) Process.StandardInput.WriteLine(line); });
             return See(expect);
         }
 
@@ -102,7 +119,7 @@ namespace LorbeRo.Tests
         public void Operator(string line) => new OperatorConsole(Office).Execute(line);
 
         /// <summary>The screen as printed last.</summary>
-        public string Screen => ConsoleScreen.Current.Text;
+        public string Screen => Process == null ? ConsoleScreen.Current.Text : Regex.Split(output.ToString(), "\n(?==== )").Last();
 
         /// <summary>The number of the element shown with the text.</summary>
         public int N(string text)
@@ -179,6 +196,8 @@ namespace LorbeRo.Tests
             if (last != this)
                 return;
             last = null;
+            if (Process != null && !Process.HasExited)
+                Process.Kill();
             if (off != null && !off.IsCompleted)
             {
                 MainLoop.Post(ConsoleScreen.Current.Quit);

@@ -15,6 +15,9 @@ namespace LorbeRo.Tests
         {
             h.Start();
             h.Login();
+            // Once both lists have come, so that no request of theirs ends with the session.
+            h.Do("tab 1", "СМИРНОВ");
+            h.Do("tab 2", ". list:");
             h.Do("menu", "Прикрепить подпись");
         }
 
@@ -72,7 +75,7 @@ namespace LorbeRo.Tests
             h.On("(FloatingActionButtonView)", "tap", "Тип бланка");
             h.Do("back", "Задание №");
             h.Do("menu", "Сменить пользователя");
-            h.On("<Сменить пользователя>", "tap", "не отправленных исходящих заданий");
+            h.On("<Сменить пользователя>", "tap", "Имеется 1 не отправленных исходящих заданий");
             h.Do("Да", "=== LoginPage ===");
             h.Seen("Выход: agent1");
             h.Quit();
@@ -96,10 +99,28 @@ namespace LorbeRo.Tests
         [Fact]
         public void SwitchesTheDeveloperMode()
         {
-            h.On("switch off", "toggle", "<Тест пинга>");
             h.Do("menu", "(FloatingActionButtonView)");
             h.NewOutTask();
-            h.Do("back", "NOTE: Нужна помощь");
+            h.Do("back", "Задание №");
+            h.Do("menu", "switch off");
+            h.On("switch off", "toggle", "<Тест пинга>");
+            h.Do("menu", "NOTE: Нужна помощь");
+            h.Do("menu", "switch on");
+            h.On("switch on", "toggle", "switch off");
+            h.Do("menu", "Задание №");
+            Assert.DoesNotContain("NOTE:", h.Screen);
+        }
+
+        [Fact]
+        public void WritesTheCrashLog()
+        {
+            h.Quit();
+            h.Start("Среднее время ожидания", process: true);
+            h.Do("menu", "switch off");
+            h.On("switch off", "toggle", "<Тест пинга>");
+            h.On("<Тест пинга>", "tap", "test exception");
+            Assert.True(h.Process.WaitForExit(30000), "the phone did not end");
+            Assert.Contains("test exception", File.ReadAllText(Path.Combine(h.Data, "files", "Fatal.log")));
         }
     }
 }

@@ -72,7 +72,12 @@ namespace LorbeRo.Tests
         public void ChatsWithTheOperator()
         {
             h.LogIn(1);
-            var id = h.NewSentOutTask();
+            h.NewOutTask();
+            h.Do("tab 3", "[Чат]");
+            h.On("(image md-send)", "tap", "(can't do that");
+            h.Do("tab 2", "[Фото]");
+            h.TakeClientPhoto();
+            var id = h.SendOutTask();
             h.Operator($"msg {id} Пришлите паспорт");
             h.OpenRow("Задание №", "Тип бланка");
             h.Do("tab 3", "[Чат]");
@@ -157,6 +162,12 @@ namespace LorbeRo.Tests
             h.Operator($"state {id} InProcessing Ольга; +79001234567");
             h.Operator($"msg {id} Пришлите паспорт");
             h.Shows(@"InProcessing \| Ольга \| 1");
+            // The operators' statistics set while a task page is open show once the list is back.
+            h.OpenRow("Задание №", "Тип бланка");
+            h.Operator("stat 20 15 7 1:05");
+            System.Threading.Thread.Sleep(2500);
+            h.Do("back", "Задание №");
+            h.Shows(@"Среднее время ожидания\n *\d+\. 1:05");
         }
 
         [Fact]

@@ -75,7 +75,7 @@ namespace LorbeRo.Tests
         {
             var inverted = Pdf417(7700001234567895, true);
             Scan(inverted, "Scanner: no code found");
-            h.See("Picture file with the code");
+            h.Shows("Picture file with the code");
             h.Do("", "<Из QR>");
             h.Do("toolbar 1", "TryInverted");
             h.Do($"toggle {h.N("TryInverted") + 1}", "switch on\n");
