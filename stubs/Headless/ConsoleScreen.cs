@@ -136,7 +136,8 @@ namespace Stubs.Headless
             var arg = rest.Length > 1 ? rest[1] : "";
             int.TryParse(rest[0], out var n);
             int.TryParse(arg, out var k);
-            var e = n >= 1 && n <= items.Count ? items[n - 1] : null;
+            // tab and toolbar take the number of a tab or a toolbar item, not of an element.
+            var e = words[0] != "tab" && words[0] != "toolbar" && n >= 1 && n <= items.Count ? items[n - 1] : null;
             var chain = Chain();
             var flyout = chain.OfType<FlyoutPage>().FirstOrDefault();
             var tabs = chain.OfType<TabbedPage>().FirstOrDefault();
@@ -144,7 +145,7 @@ namespace Stubs.Headless
             var points = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(',')).Select(p => p.Length == 2
                 && double.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
                 && double.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y) ? new Point(x, y) : (Point?)null).ToList();
-            var done = words[0] == "tab" || words[0] == "toolbar" || Enabled(e);
+            var done = Enabled(e);
             switch (done ? words[0] : null)
             {
                 case "":
