@@ -335,6 +335,9 @@ namespace AisServer
                         P(req, "P_TEXT"), b64 == null ? null : Convert.FromBase64String(b64), P(req, "P_FILENAME"), agent.USER.NAME);
                     Out.WriteLine($"Сообщение {msg.ID} по заданию {msg.TASK_ID} от {agent.LOGIN}: {msg.Text}{msg.Filename}");
                     return msg.ID;
+                case "SendCrashReport":
+                    Out.WriteLine($"Отчёт о сбое от {agent.LOGIN}: {P(req, "p_text")?.Split('\n')[0].Trim()}");
+                    return null;
                 default:
                     throw new Exception($"Неизвестная процедура {proc}");
             }

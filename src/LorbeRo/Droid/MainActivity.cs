@@ -112,6 +112,7 @@ namespace LorbeRo.Droid
 
             AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
             TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
+            DisplayCrashReport();
             CrossVersionTracking.Current.Track();
 
             // The lambda reads Forms.Context each time it runs, so it is only used after

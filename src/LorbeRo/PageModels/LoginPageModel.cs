@@ -321,6 +321,16 @@ namespace LorbeRo.PageModels
                 InitRootPage();
 
                 DependencyService.Get<IRegisterForPushService>()?.Register();
+
+                // The last crash report goes with the new session; a failed send loses it, and the login stands.
+                try
+                {
+                    await _aisService.SendLastCrashReport();
+                }
+                catch (Exception e)
+                {
+                    App.Dbg("SendLastCrashReport: " + e.Message);
+                }
                 return;
             }
             this.BusyFalse();
