@@ -539,9 +539,8 @@ namespace LorbeRo.PageModels
         });
         public Command ShowAgentInfoCommand => new Command(async () =>
         {
-            // Assumes Agent and Login.receiveInfo.USER are loaded; any of them being null throws
-            // inside the command.
-            await _dialog.ShowMessage(Agent.DEFAULTNAME + "\n" + Login.receiveInfo.USER.NAME, "Агент");
+            // Offline there is no login and no agent: the dialog shows what is known.
+            await _dialog.ShowMessage(Agent?.DEFAULTNAME + "\n" + Login?.receiveInfo?.USER?.NAME, "Агент");
         });
         public Command LogoutCommand => new Command(async () =>
         {
