@@ -66,6 +66,15 @@ namespace LorbeRo.Tests
         public void ShowsTheAgent()
         {
             h.On("<Агент>", "tap", "--- Агент\nИванов Иван Иванович\nИванов Иван Иванович");
+            h.Do("ОК");
+            // Offline there is no agent: the dialog shows nothing, and the phone goes on.
+            h.On("<Сменить пользователя>", "tap", "Вы действительно хотите выйти");
+            h.Do("Да", "=== LoginPage ===");
+            h.On("<Оффлайн режим>", "tap", "Список заданий пуст");
+            h.Do("menu", "Агент");
+            h.On("<Агент>", "tap", "--- Агент\n\n");
+            h.Do("ОК");
+            h.Do("menu", "=== Задания ===");
         }
 
         [Fact]
@@ -120,7 +129,15 @@ namespace LorbeRo.Tests
             h.On("switch off", "toggle", "<Тест пинга>");
             h.On("<Тест пинга>", "tap", "test exception");
             Assert.True(h.Process.WaitForExit(30000), "the phone did not end");
-            Assert.Contains("test exception", File.ReadAllText(Path.Combine(h.Data, "files", "Fatal.log")));
+            var fatal = Path.Combine(h.Data, "files", "Fatal.log");
+            Assert.Contains("test exception", File.ReadAllText(fatal));
+            // The next start shows the report; the remembered session's login sends it to the back office.
+            h.Start("--- Crash Report");
+            Assert.Contains("test exception", h.See("1. Clear  2. Close"));
+            h.Do("Close");
+            h.Seen("Отчёт о сбое от agent1: Time:");
+            h.Shows("Среднее время ожидания");
+            Assert.False(File.Exists(fatal));
         }
     }
 }
