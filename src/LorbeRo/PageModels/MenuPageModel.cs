@@ -568,7 +568,7 @@ namespace LorbeRo.PageModels
             // holds LOGID.
             _aisService.TrackEvent("logOut", new Dictionary<string, string>
             {
-                { "LogId", _aisService.GetLoginResult().receiveInfo.LOGID?.ToString() }
+                { "LogId", _aisService.GetLoginResult()?.receiveInfo.LOGID?.ToString() }
             });
             
             await _dialog.ShowLoading("Выход..");

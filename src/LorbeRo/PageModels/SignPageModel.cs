@@ -236,13 +236,13 @@ namespace LorbeRo.PageModels
                 await _dialog.ShowError("Нечего отправлять");
                 return;
             }
-            // ID is a nullable value; .Value throws if the agent info has no ID.
-            var clnid = _aisService.GetAgentInfo().ID.Value;
 
             await _dialog.ShowLoading("Отправка подписи на сервер... Ждите...");
             bool res;
             try
             {
+                // Offline there is no agent info: reading its ID throws here, and the error dialog shows.
+                var clnid = _aisService.GetAgentInfo().ID.Value;
                 res = await _aisService.AttachUserSign(signBytes, clnid, _dialog);
             }
             catch (Exception ex)

@@ -71,9 +71,9 @@ namespace LorbeRo.PageModels
             if (!Task.IsReal)
             {
                 await _dialog.ShowLoading("Создание таска ...");
-                var clnId = _aisService.GetAgentInfo().ID.Value;
                 try
                 {
+                    var clnId = _aisService.GetAgentInfo().ID.Value;
                     Task.ID = await _aisService.CreateTask(Task.DOC.ID.Value, clnId);
                 }
                 catch (Exception ex)
