@@ -129,9 +129,15 @@ namespace Stubs.Headless
                     Quit();
                 return;
             }
+            var words = line.Trim().Split(' ', 2);
+            // Once the app has finished its last activity it is gone from the screen: only the phone's own commands work.
+            if (AndroidHost.Stack.Count == 0 && words[0] != "quit" && words[0] != "push" && words[0] != "notification")
+            {
+                Phone.Print("(the app is closed)");
+                return;
+            }
             if (AndroidHost.Stack.LastOrDefault()?.Started == false)
                 AndroidHost.Start();
-            var words = line.Trim().Split(' ', 2);
             var rest = words.Length > 1 ? words[1].Trim().Split(' ', 2) : new[] { "" };
             var arg = rest.Length > 1 ? rest[1] : "";
             int.TryParse(rest[0], out var n);
