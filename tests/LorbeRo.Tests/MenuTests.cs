@@ -74,7 +74,16 @@ namespace LorbeRo.Tests
             h.Do("menu", "Агент");
             h.On("<Агент>", "tap", "--- Агент\n\n");
             h.Do("ОК");
-            h.Do("menu", "=== Задания ===");
+            // Offline the signature's send fails into its error dialog, and logging out shows the login page.
+            h.OpenRow("Прикрепить подпись", "<Прикрепить>");
+            h.On("signature pad", "draw", "1 strokes", "10,10 80,90 150,30");
+            h.On("<Прикрепить>", "tap", "Вы действительно хотите прикрепить подпись ?");
+            h.Do("ОК", "Ошибка отправки: ");
+            h.Do("ОК");
+            h.Do("menu", "Сменить пользователя");
+            h.On("<Сменить пользователя>", "tap", "Вы действительно хотите выйти");
+            h.Do("Да", "=== LoginPage ===");
+            h.Do("", "=== LoginPage ===");
         }
 
         [Fact]
@@ -100,6 +109,7 @@ namespace LorbeRo.Tests
             for (var i = 0; i < 100 && Stubs.AndroidHost.Activities.Any(); i++)
                 System.Threading.Thread.Sleep(50);
             Assert.Empty(Stubs.AndroidHost.Activities);
+            h.On("<Выход>", "tap", "(the app is closed)");
             h.Quit();
             h.Start("Среднее время ожидания");
             h.Do("tab 1", "СМИРНОВ");

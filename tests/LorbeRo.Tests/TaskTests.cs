@@ -94,8 +94,23 @@ namespace LorbeRo.Tests
         {
             h.Do("tab 1", "СМИРНОВ");
             h.On("<Из QR>", "tap", "Picture file with the code");
-            h.Do(Qr("8^06.06.2025^5000008912345677^770004508^ФЕДОРОВА^ИРИНА^ПАВЛОВНА^08.08.1988^Новая"), "=== Задание ===");
+            var code = Qr("8^06.06.2025^5000008912345677^770004508^ФЕДОРОВА^ИРИНА^ПАВЛОВНА^08.08.1988^Новая");
+            h.Do(code, "=== Задание ===");
             Assert.Contains("ФЕДОРОВА ИРИНА ПАВЛОВНА", h.Screen);
+            // Offline the server cannot create the task: sending fails into its error dialog, and the task stays open.
+            h.Do("back", "СМИРНОВ");
+            h.Do("menu", "Сменить пользователя");
+            h.On("<Сменить пользователя>", "tap", "Вы действительно хотите выйти");
+            h.Do("Да", "=== LoginPage ===");
+            h.On("<Оффлайн режим>", "tap", "Список заданий пуст");
+            h.Shows(@" 1\. Список заданий пуст");
+            h.On("<Из QR>", "tap", "Picture file with the code");
+            h.Do(code, "=== Задание ===");
+            h.TakeClientPhoto();
+            h.On("<Отправить>", "tap", "Отправить задание ?");
+            h.Do("Да", "ОШибка создания таска: ");
+            h.Do("ОК");
+            h.Do("", "ФЕДОРОВА ИРИНА ПАВЛОВНА");
         }
 
         [Fact]
