@@ -52,6 +52,9 @@ namespace LorbeRo.Tests
         {
             // A phone switched on again runs a new process on Android: no subscriber of the last run hears Forms' messages.
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).Invoke(MessagingCenter.Instance, null);
+            // Nor do the crash handlers that the activities of earlier phones attached.
+            foreach (var handlers in new[] { typeof(AppContext).GetField("UnhandledException", BindingFlags.NonPublic | BindingFlags.Static), typeof(TaskScheduler).GetField("UnobservedTaskException", BindingFlags.NonPublic | BindingFlags.Static) })
+                handlers.SetValue(null, Delegate.Combine(((Delegate)handlers.GetValue(null))?.GetInvocationList().Where(d => d.Method.DeclaringType != typeof(LorbeRo.Droid.MainActivity)).ToArray() ?? new Delegate[0]));
             input = new PhoneInput();
             output = new PhoneOutput();
             mark = 0;
@@ -121,10 +124,13 @@ namespace LorbeRo.Tests
         /// <summary>The screen as printed last.</summary>
         public string Screen => Process == null ? ConsoleScreen.Current.Text : Regex.Split(output.ToString(), "\n(?==== )").Last();
 
+        /// <summary>The screen once nothing on it is loading: its elements and rows keep their numbers.</summary>
+        string Settled => Shows(@"^(?![\s\S]*\((loading|refreshing)\))");
+
         /// <summary>The number of the element shown with the text.</summary>
         public int N(string text)
         {
-            var m = Regex.Match(Screen, @"^ *(\d+)\. .*" + Regex.Escape(text), RegexOptions.Multiline);
+            var m = Regex.Match(Settled, @"^ *(\d+)\. .*" + Regex.Escape(text), RegexOptions.Multiline);
             Assert.True(m.Success, $"no element \"{text}\" on the screen:\n{Screen}");
             return int.Parse(m.Groups[1].Value);
         }
@@ -132,7 +138,7 @@ namespace LorbeRo.Tests
         /// <summary>The number of the list row shown with the text.</summary>
         public int Row(string text)
         {
-            var m = Regex.Match(Screen, @"^ +(\d+)\) .*" + Regex.Escape(text), RegexOptions.Multiline);
+            var m = Regex.Match(Settled, @"^ +(\d+)\) .*" + Regex.Escape(text), RegexOptions.Multiline);
             Assert.True(m.Success, $"no row \"{text}\" on the screen:\n{Screen}");
             return int.Parse(m.Groups[1].Value);
         }

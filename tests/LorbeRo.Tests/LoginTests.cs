@@ -36,8 +36,9 @@ namespace LorbeRo.Tests
             h.Do("ОК");
             h.On("Пароль", "type", "*]", "wrong");
             h.On("<Войти>", "tap", "Ошибка авторизации:\nНеверное имя пользователя или пароль");
-            h.Do("ОК");
-            h.On("Пароль", "type", "*]", "pass2");
+            // "pass2" is as long as "wrong": typing it prints nothing, so the page is awaited before.
+            h.Do("ОК", "=== LoginPage ===");
+            h.On("Пароль", "type", null, "pass2");
             h.On("<Войти>", "tap", "Код подтверждения");
             h.Do("", "Вы не ввели код подтверждения !");
             h.Do("ОК");
