@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -21,6 +22,14 @@ namespace LorbeRo.Tests
             h.Quit();
             h.Start("Среднее время ожидания");
             Assert.Contains("Вход: agent2, сессия 2", h.OfficeLog.ToString());
+            // Once the back office refuses the saved token, the password is asked for and used.
+            h.Quit();
+            lock (h.Office.State)
+                h.Office.State.Users.Single(u => u.LOGIN == "agent2").PASS = AisServer.State.B64Md5("pass9");
+            h.Start("Сохранённый вход недействителен");
+            h.Do("ОК");
+            h.On("Пароль", "type", "*]", "pass9");
+            h.On("<Войти>", "tap", "Код подтверждения");
         }
 
         [Fact]

@@ -82,6 +82,14 @@ namespace LorbeRo.Tests
             h.OpenRow("Задание №", "Тип бланка");
             h.Do("tab 3", "[Чат]");
             h.Shows("Пришлите паспорт");
+            // Back from a page opened over it, the task's page still scrolls its chat to a new message.
+            h.Do("toolbar 1", "Справка");
+            h.Do("Справка", "ИНСТРУКЦИЯ");
+            h.Do("back", "[Чат]");
+            var scrolledTo = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            Xamarin.Forms.MessagingCenter.Subscribe<LorbeRo.Messages.AddChatMessageByMeMessage>(scrolledTo, "AddChatMessageByMeMessage", m => scrolledTo.Enqueue(m.ChatMessage.Text));
+            h.Operator($"msg {id} Ещё фото");
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => scrolledTo.Contains("Ещё фото"), 10000));
             h.On("Напишите сообщение", "type", "Отправляю]", "Отправляю");
             h.On("(image md-send)", "tap", "| Отправляю");
             h.On("(image md-add-a-photo)", "tap", "Picture file");
@@ -93,7 +101,7 @@ namespace LorbeRo.Tests
             h.Seen("note.txt");
             lock (h.Office.State)
             {
-                var sent = h.Office.State.Messages.Where(m => m.TASK_ID == id).Skip(1).ToList();
+                var sent = h.Office.State.Messages.Where(m => m.TASK_ID == id).Skip(2).ToList();
                 Assert.Equal(new[] { "Отправляю", null, null }, sent.Select(m => m.Text));
                 Assert.Equal("полис", System.Text.Encoding.UTF8.GetString(sent[2].Bytes));
                 Assert.True(sent[1].Bytes.Length > 0);

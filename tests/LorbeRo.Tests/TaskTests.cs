@@ -23,10 +23,14 @@ namespace LorbeRo.Tests
         {
             h.Do("tab 1", "СМИРНОВ");
             Assert.Contains("КУЗНЕЦОВА", h.Screen);
+            // The menu's badge counts the incoming tasks.
+            h.Do("menu", "| Задания | 3");
+            h.Do("menu", "КУЗНЕЦОВА");
             lock (h.Office.State)
                 h.Office.State.AddTask(TaskDirection.In, 1001, 8, false, "Новое задание");
             h.On("list", "refresh", "ФЕДОРОВА");
             Assert.Equal(1, h.Row("ФЕДОРОВА"));
+            h.Do("menu", "| Задания | 4");
         }
 
         [Fact]
@@ -41,7 +45,16 @@ namespace LorbeRo.Tests
         public void SignsAndViewsTheSignature()
         {
             h.OpenTask();
-            h.Sign();
+            h.On("Подпись клиента", "tap", "signature pad");
+            var pad = (LorbeRo.PageModels.SignPageModel)Stubs.TopPage.Current.BindingContext;
+            h.On("signature pad", "draw", "1 strokes", "10,10 50,80 120,20 200,90");
+            h.Do("back");
+            h.Shows(@"Подпись клиента \(tap\)\n *\d+\. \(image\)");
+            // The pad is no longer polled once its page is gone.
+            pad.Points = null;
+            System.Threading.Thread.Sleep(300);
+            h.Idle();
+            Assert.Null(pad.Points);
             h.Do($"tap {h.N("Подпись клиента") + 1}", "Открыть");
             var open = h.Do("Открыть", "[open] ");
             var file = open.Split("[open] ")[1].Split(" (image/*)")[0];

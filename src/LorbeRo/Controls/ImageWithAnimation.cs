@@ -9,7 +9,7 @@ namespace LorbeRo.Controls
     {
         #region Properties
 
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create<CircleImageWithAnimation, ICommand>(p => p.Command, null, BindingMode.TwoWay);
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create<ImageWithAnimation, ICommand>(p => p.Command, null, BindingMode.TwoWay);
 
         public ICommand Command
         {
@@ -22,7 +22,7 @@ namespace LorbeRo.Controls
             }
         }
 
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create<CircleImageWithAnimation, object>(p => p.CommandParameter, null, BindingMode.TwoWay);
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create<ImageWithAnimation, object>(p => p.CommandParameter, null, BindingMode.TwoWay);
 
         public object CommandParameter
         {

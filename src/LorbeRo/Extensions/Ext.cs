@@ -18,8 +18,8 @@ namespace LorbeRo.Extensions
         {
             var dirName = Path.GetDirectoryName(aFilePath);
             // Path.GetDirectoryName returns null for a root path and an empty string for a bare
-            // file name; only null is skipped here.
-            if (dirName != null && !Directory.Exists(dirName))
+            // file name; both are skipped here.
+            if (!string.IsNullOrEmpty(dirName) && !Directory.Exists(dirName))
                 Directory.CreateDirectory(dirName);
         }
 

@@ -338,9 +338,8 @@ namespace LorbeRo.PageModels
         }
 
         /// <summary>
-        /// Returns the input photo when nothing was taken or conversion failed, and null when any
-        /// other step throws; callers dereference the result, so null reaches them only on that
-        /// outer failure.
+        /// Returns the input photo when nothing was taken or any step failed; callers dereference
+        /// the result.
         /// </summary>
         public async Task<DocPhoto> FillClnPhoto(DocPhoto photo, bool doNew, bool fillThumbBytes)
         {
@@ -403,7 +402,7 @@ namespace LorbeRo.PageModels
             catch (System.Exception ex)
             {
                 await _dialog.ShowError("Ошибка получения фото: " + ex.Message);
-                return null;
+                return photo;
             }
         }
 
@@ -961,7 +960,9 @@ namespace LorbeRo.PageModels
                     await _dialog.ShowLoading("Отправка таска на сервер... Ждите...");
                     // The upload runs elsewhere and reports back by message. The handler switches
                     // to the main thread, marks the task InQueue, saves it, leaves the page and
-                    // unsubscribes so it fires only once.
+                    // unsubscribes so it fires only once; a handler left by an earlier send that
+                    // never finished is dropped first.
+                    MessagingCenter.Unsubscribe<FinishSendTaskMessage>(this, nameof(FinishSendTaskMessage));
                     MessagingCenter.Subscribe<FinishSendTaskMessage>(this, nameof(FinishSendTaskMessage), (mes) =>
                     {
                         Device.BeginInvokeOnMainThread(async () =>

@@ -333,6 +333,8 @@ namespace LorbeRo.PageModels
                 }
                 return;
             }
+            // A refused saved token is dropped, so the next try logs in with the password.
+            LorbeRo.Settings.Token = string.Empty;
             this.BusyFalse();
             await _dialog.ShowError("Ошибка авторизации:\n" + Login.receiveInfo.ERRMSG);
         }

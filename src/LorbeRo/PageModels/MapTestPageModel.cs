@@ -87,6 +87,7 @@ namespace LorbeRo.PageModels
             catch (System.Exception exception)
             {
                 await _dialog.ShowError("Ошибка получения списка лпу: " + exception.Message);
+                map.IsVisible = true;
                 return;
             }
 

@@ -301,6 +301,11 @@ namespace LorbeRo.PageModels
         {
             base.ViewIsAppearing (sender, e);
 
+            // Adds again the task message handlers that ViewIsDisappearing dropped; on the first
+            // showing they replace the ones Init added.
+            UnSubscribeFromTaskMessages();
+            SubscribeToTaskMessages();
+
             // MenuAlreadyLoaded lives on Base.Current, so it is shared across instances and stays
             // set after the first appearance.
             if (Base.Current.MenuAlreadyLoaded) return;
@@ -343,7 +348,7 @@ namespace LorbeRo.PageModels
             }
         }
 
-        public class BaseMenuItem
+        public class BaseMenuItem : BindableObject
         {
             public string Title { get; set; }
             public string IconSource { get; set; }
@@ -371,7 +376,7 @@ namespace LorbeRo.PageModels
             private string _tmp;
             /// <summary>
             /// The getter always reports the live count of the wrapped collection; the setter does
-            /// not change what the getter returns.
+            /// not change what the getter returns, it tells the bound badge to read it again.
             /// </summary>
             public override string MyStr
             {
@@ -382,6 +387,7 @@ namespace LorbeRo.PageModels
                 set
                 {
                     _tmp = "123";
+                    OnPropertyChanged();
                 }
             }
 

@@ -134,6 +134,11 @@ namespace LorbeRo.PageModels
         {
             base.ViewIsAppearing(sender, e);
 
+            // Adds again the new-message handler that ViewIsDisappearing dropped; on the first
+            // showing it replaces the one InitChat added.
+            MessagingCenter.Unsubscribe<OnGetNewChatMessageMessage>(this, "OnGetNewChatMessageMessage");
+            SubscribeToNewMessage();
+
             // The flag keeps repeated appearances from adding a second OpenTaskChatMessage
             // handler.
             if (!IsSubscribedToOpenTaskChatMessage)
@@ -150,8 +155,8 @@ namespace LorbeRo.PageModels
 
         protected async override void ViewIsDisappearing(object sender, EventArgs e)
         {
-            // Drops the new-message handler added in InitChat, so incoming messages are not
-            // appended while the page is hidden.
+            // Drops the new-message handler, so incoming messages are not appended while the page
+            // is hidden; ViewIsAppearing adds it again.
             MessagingCenter.Unsubscribe<OnGetNewChatMessageMessage>(this, "OnGetNewChatMessageMessage");
 
             // Caches only when the task is still in the service's task list, so a task removed
@@ -308,10 +313,11 @@ namespace LorbeRo.PageModels
         {
             if (message.TASK_ID != Task?.ID) return;
             // The add runs on the main thread because the message may arrive from a background
-            // thread and Messages is bound to the UI.
+            // thread and the task's messages are bound to the UI (Messages holds them once InitChat
+            // saw the task real; before that it is null).
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (!Messages.Contains(message)) Messages.Add(message);
+                if (!Task.Messages.Contains(message)) Task.Messages.Add(message);
                 MessagingCenter.Send(new AddChatMessageByMeMessage() { ChatMessage = message }, "AddChatMessageByMeMessage");
             });
         }

@@ -100,6 +100,8 @@ namespace LorbeRo.PageModels
         /// </summary>
         public SignaturePadView Pad;
         public IEnumerable<Point> Points;
+        // While the page is hidden the poll stops; it starts again when the page shows.
+        private bool _hidden, _pollStopped;
 
         public SignPageModel(IAisService aisService, ICacheService cache, IDialogService dialog)
         {
@@ -111,6 +113,12 @@ namespace LorbeRo.PageModels
         protected override void ViewIsAppearing(object sender, System.EventArgs e)
         {
             base.ViewIsAppearing(sender, e);
+            _hidden = false;
+            if (_pollStopped)
+            {
+                _pollStopped = false;
+                Device.StartTimer(TimeSpan.FromMilliseconds(100), UpdatePoints);
+            }
             Pad.CaptionLabel.IsVisible = false;
             Pad.ClearLabel.IsVisible = false;
             Pad.SignatureLine.IsVisible = false;
@@ -131,13 +139,19 @@ namespace LorbeRo.PageModels
             IsByScreenShot = true;
             SetContent();
             // Polls the pad every 100 ms to keep a copy of the last stroke points. The timer stops
-            // once the pad becomes empty after holding points, so Points keeps the last drawing.
+            // once the pad becomes empty after holding points, so Points keeps the last drawing,
+            // and while the page is hidden.
             Device.StartTimer(TimeSpan.FromMilliseconds(100), UpdatePoints);
         }
 
         private bool UpdatePoints()
         {
             // Returning false stops the Device timer; returning true keeps it polling.
+            if (_hidden)
+            {
+                _pollStopped = true;
+                return false;
+            }
             if (Points != null && Points.Any() && Pad.Points != null && Pad.Points.Count() == 0)
                 return false;
             Points = Pad.Points;
@@ -147,8 +161,8 @@ namespace LorbeRo.PageModels
         public async Task<byte[]> GetAsBytesAsync()
         {
             // Renders strokes in black on white, cropped to the drawing, as JPEG.
-            var stream = await Pad.GetImageStreamAsync(SignatureImageFormat.Jpeg, Color.Black, Color.White, true, true);
-            var mems = new MemoryStream();
+            using var stream = await Pad.GetImageStreamAsync(SignatureImageFormat.Jpeg, Color.Black, Color.White, true, true);
+            using var mems = new MemoryStream();
             await stream.CopyToAsync(mems);
             return mems.ToArray();
         }
@@ -197,6 +211,7 @@ namespace LorbeRo.PageModels
         /// </summary>
         protected override async void ViewIsDisappearing(object sender, EventArgs e)
         {
+            _hidden = true;
             if (HasTask && !Pad.IsBlank)
             {
                 var bytes = await GetSignBytesNew();

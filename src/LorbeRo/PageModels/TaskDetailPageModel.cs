@@ -95,7 +95,9 @@ namespace LorbeRo.PageModels
             await _dialog.ShowLoading("Отправка таска на сервер... Ждите...");
 
             // Subscribe before sending, so the finish message cannot arrive before the handler
-            // exists. The handler unsubscribes itself, so the task is removed only once per send.
+            // exists. The handler unsubscribes itself, so the task is removed only once per send,
+            // and a handler left by an earlier send that never finished is dropped first.
+            MessagingCenter.Unsubscribe<FinishSendTaskMessage>(this, "FinishSendTaskMessage");
             MessagingCenter.Subscribe<FinishSendTaskMessage>(this, "FinishSendTaskMessage",
                 (mes) =>
                 {
