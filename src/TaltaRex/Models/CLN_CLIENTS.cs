@@ -70,11 +70,11 @@ namespace TaltaRex.Models
         }
 
         /// <summary>
-        /// Held as int?, so a value outside the Int32 range, or one with leading zeros, cannot be
-        /// kept as written. Leading zeros are dropped: "0012" becomes 12.
+        /// Held as long?, so the ten or twelve digits of a taxpayer number fit; leading zeros
+        /// are dropped: "0012" becomes 12.
         /// </summary>
-        private int? iNN;
-        public int? INN { get => iNN;
+        private long? iNN;
+        public long? INN { get => iNN;
             set
             {
                 if (iNN == value)

@@ -97,12 +97,12 @@ namespace TaltaRex.Models
             }
 
             /// <summary>
-            /// Writes the six fields as key=value pairs; DeviceId, AppVersion, ConfirmCode and
+            /// Writes five fields as key=value pairs; Pass, DeviceId, AppVersion, ConfirmCode and
             /// Token are not included.
             /// </summary>
             public override string ToString()
             {
-                return $"user={User}, pass={Pass}, os={OsType}, winuser={WinUser}, ip={IpAddr}, mac=" + MacAddr;
+                return $"user={User}, os={OsType}, winuser={WinUser}, ip={IpAddr}, mac=" + MacAddr;
             }
         }
         #endregion

@@ -39,9 +39,10 @@ namespace TaltaRex.Protocol
 
             private void SplitName()
             {
-                var splitted = Name.Split(new []{"."}, StringSplitOptions.None);
-                _objName = splitted[0];
-                _objExt = splitted[1];
+                // The extension follows the last dot; a name without a dot has none.
+                var dot = Name.LastIndexOf('.');
+                _objName = dot < 0 ? Name : Name.Substring(0, dot);
+                _objExt = dot < 0 ? string.Empty : Name.Substring(dot + 1);
             }
 
             private void CheckAndSplitName()

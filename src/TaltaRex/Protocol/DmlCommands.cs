@@ -93,9 +93,9 @@ namespace TaltaRex.Protocol
                 object oldValue = idField.VALUE;
                 if (oldValue != null)
                 {
-                    if (((string) oldValue).StartsWith("[")) return 0;
+                    if (oldValue.ToString().StartsWith("[")) return 0;
 
-                    var toInt = int.Parse((string) oldValue);
+                    var toInt = int.Parse(oldValue.ToString());
                     if (toInt > 0) return oldValue;
                 }
 

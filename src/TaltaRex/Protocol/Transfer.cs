@@ -79,13 +79,16 @@ namespace TaltaRex.Protocol
                     try
                     {
                         var microbuff = new byte[4];
-                        await stream.ReadAsync(microbuff, 0, sizeof(Int32));
+                        // The size may come in pieces; a closed connection leaves the rest 0.
+                        int sizeReaded = 0, readedNow;
+                        while (sizeReaded < sizeof(Int32) && (readedNow = await stream.ReadAsync(microbuff, sizeReaded, sizeof(Int32) - sizeReaded)) > 0)
+                            sizeReaded += readedNow;
                         packsize = BitConverter.ToInt32(microbuff, 0);
                     }
                     catch (Exception e)
                     {
                         App.Dbg("error on stream.ReadAsync: " + e.Message);
-                        packsize = 0;
+                        throw;
                     }
 
                     App.Dbg($"Read packsize END. packsize = {packsize}");
@@ -285,7 +288,7 @@ namespace TaltaRex.Protocol
             bool doNormilizeBytes = true, HandlerOnBeforeNextItem onBeforeNextItem = null)
         {
             var sw = System.Diagnostics.Stopwatch.StartNew();
-            var client = new TcpClient();
+            TcpClient client;
             try
             {
                 client = (await GetTcpClient());
@@ -296,6 +299,8 @@ namespace TaltaRex.Protocol
                 onException?.Invoke(e);
                 return;
             }
+            // The connection is closed when the exchange ends, on every path.
+            using var connection = client;
 
             #region Command Write
 

@@ -1810,6 +1810,8 @@ namespace TaltaRex.Services
             {
                 throw new Exception("Ошибка подключения: " + e.Message);
             }
+            // The connection is closed when the method returns, on every path.
+            using var connection = client;
 
             bool succ = false;
             try
@@ -1861,6 +1863,8 @@ namespace TaltaRex.Services
             {
                 throw new Exception("Ошибка подключения: " + e.Message);
             }
+            // The connection is closed when the method returns, on every path.
+            using var connection = client;
 
             bool succ = false;
             try
@@ -1893,7 +1897,7 @@ namespace TaltaRex.Services
             }
 
             // Anything other than a JArray gives null, the same as an empty list.
-            if (aResponse.BLOBS.GetType() != typeof(JArray))
+            if (aResponse.BLOBS?.GetType() != typeof(JArray))
             {
                 return null;
             }
@@ -2095,6 +2099,8 @@ namespace TaltaRex.Services
             {
                 throw new Exception("Ошибка подключения к серверу:" + e.Message);
             }
+            // The connection is closed when the method returns, on every path.
+            using var connection = client;
 
             bool sendCommRes;
             try
@@ -2344,6 +2350,8 @@ namespace TaltaRex.Services
                 {
                     throw new Exception("Ошибка подключения к серверу:" + e.Message);
                 }
+                // The connection is closed when the upload ends, on every path.
+                using var connection = client;
 
                 bool sendCommRes;
                 try

@@ -76,10 +76,12 @@ namespace TaltaRex.Models.TaskModels
                     return;
                 var oldValST = StepID;
                 // Step is read before and after the id changes so that bindings get a Step notice
-                // as well as a StepID notice. Because _step is cached, both reads return the same
-                // value once a step has been loaded.
+                // as well as a StepID notice. A cached step of another id is dropped, so the
+                // second read looks the new id up.
                 var oldValSP = Step;
                 _stepId = value;
+                if (_step?.ID != value)
+                    _step = null;
                 var newValSP = Step;
                 OnPropertyChanged(nameof(Step), oldValSP, newValSP);
                 var newValST = StepID;
@@ -95,8 +97,7 @@ namespace TaltaRex.Models.TaskModels
                 if (_step != null)
                     return _step;
                 // The cached step is looked up only while _step is null. Once a step is found it
-                // stays cached even if StepID changes later, so a setter that changes the id does
-                // not clear it.
+                // stays cached until StepID, CatID or TaskID changes to another one.
                 _step = Cat?.Steps?.FirstOrDefault(s => s.ID == StepID);
                 return _step;
             }
@@ -114,8 +115,8 @@ namespace TaltaRex.Models.TaskModels
                 // unchanged.
                 if (_step == null || StepID == _step.ID)
                     return;
-                // StepID's setter returns early because the ids now match. Its Step reads hit the
-                // cache and do not look the step up again.
+                // StepID's setter keeps the assigned step, because its id is the new id; its Step
+                // reads hit the cache and do not look the step up again.
                 StepID = _step.ID;
                 StepNum = _step.ORDER_NUM;
                 StepName = _step.NAME;
@@ -135,6 +136,10 @@ namespace TaltaRex.Models.TaskModels
                 var oldValS = Step;
                 var oldValC = Cat;
                 _catId = value;
+                // The cached category of another id, and the step of the old category, are dropped.
+                if (_cat?.ID != value)
+                    _cat = null;
+                _step = null;
                 var newValC = Cat;
                 OnPropertyChanged(nameof(Cat), oldValC, newValC);
                 var newValS = Step;
@@ -181,9 +186,9 @@ namespace TaltaRex.Models.TaskModels
             get => _taskId;
             set
             {
-                // Task ids that differ only in letter case count as equal and raise no notice. The
-                // lookup in Task compares ids with ==, which is case-sensitive.
-                if (string.Equals(_taskId, value, StringComparison.InvariantCultureIgnoreCase))
+                // The lookup in Task compares ids with ==, which is case-sensitive, so this check
+                // is too.
+                if (string.Equals(_taskId, value))
                     return;
                 // A change of task id can change the task, category and step in turn, so one
                 // notice is raised for each level, from Task down to TaskID.
@@ -192,6 +197,13 @@ namespace TaltaRex.Models.TaskModels
                 var oldValC = Cat;
                 var oldValT = Task;
                 _taskId = value;
+                // The cached task of another id, and its category and step, are dropped.
+                if (_task?.GetId() != value)
+                {
+                    _task = null;
+                    _cat = null;
+                    _step = null;
+                }
                 var newValT = Task;
                 OnPropertyChanged(nameof(Task), oldValT, newValT);
                 var newValC = Cat;
