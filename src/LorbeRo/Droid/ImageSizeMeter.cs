@@ -23,7 +23,6 @@ namespace LorbeRo.Droid
             // Only the header is decoded, so no pixel buffer is allocated and just the stored
             // dimensions are filled in.
             BitmapFactory.Options options = new BitmapFactory.Options { InJustDecodeBounds = true };
-            fileName = fileName.Replace('-', '_').Replace(".png", "");
             BitmapFactory.DecodeFile(fileName, options);
             return new Size(options.OutWidth, options.OutHeight);
         }
@@ -67,6 +66,9 @@ namespace LorbeRo.Droid
             // Filtering is off, so pixels are sampled nearest-neighbour without smoothing.
             Bitmap newImage = Bitmap.CreateScaledBitmap(bmp, (int)newSize.Width, (int)newSize.Height, false);
             var newBytes = GetBytesFromBitmap(newImage, CompressFormat.Jpeg, 100);
+            // The native bitmaps are freed at once, not left to the collector.
+            bmp.Recycle();
+            newImage.Recycle();
 
             return newBytes;
         }
@@ -107,7 +109,13 @@ namespace LorbeRo.Droid
 
             Bitmap newImage = Bitmap.CreateBitmap(newImage1, 0, diff2, reqWidth, reqHeigth);
             Bitmap final = GetBlackAndWhite8BitBitmap(newImage);
-            return GetBytesFromBitmap(final, CompressFormat.Jpeg, 100);
+            var newBytes = GetBytesFromBitmap(final, CompressFormat.Jpeg, 100);
+            // The native bitmaps are freed at once, not left to the collector.
+            bmp.Recycle();
+            newImage1.Recycle();
+            newImage.Recycle();
+            final.Recycle();
+            return newBytes;
         }
 
         public Bitmap GetBlackAndWhite8BitBitmap(Bitmap src)

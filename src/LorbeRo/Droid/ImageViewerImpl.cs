@@ -46,9 +46,8 @@ namespace LorbeRo.Droid
             Android.Net.Uri dataUri;
             if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.N)
             {
-                // SetFlags replaces the NewTask flag added above, leaving only
-                // GrantReadUriPermission.
-                intent.SetFlags(ActivityFlags.GrantReadUriPermission);
+                // Added to the NewTask flag above, so the viewer may read the file.
+                intent.AddFlags(ActivityFlags.GrantReadUriPermission);
                 var file = new Java.IO.File(imgPath);
                 try
                 {

@@ -50,7 +50,7 @@ namespace TaltaRex.Droid
             var task = new System.Threading.Tasks.Task(() =>
             {
                 Log.Debug(TAG, "Performing some startup work that takes a bit of time.");
-                System.Threading.Tasks.Task.Delay(200);
+                System.Threading.Tasks.Task.Delay(200).Wait();
                 Log.Debug(TAG, "Working in the background - important stuff.");
             });
 

@@ -20,6 +20,8 @@ namespace Android.Graphics
         public int Width => Sk.Width;
         public int Height => Sk.Height;
 
+        public void Recycle() => Sk.Dispose();
+
         public class Config
         {
             internal readonly SKColorType Type;

@@ -25,7 +25,6 @@ namespace LorbeRo.Droid.Push
     /// </summary>
     [Service(Exported = false), IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
     [IntentFilter(new[] { "android.intent.action.BOOT_COMPLETED" })]
-   [BroadcastReceiver]
     public class MyFirebaseMessagingService : FirebaseMessagingService
     {
         const string TAG = "MyFirebaseMsgService";
