@@ -118,6 +118,15 @@ namespace LorbeRo.Tests
             Assert.True(done.Wait(30000), "the phone's main thread is stuck");
         }
 
+        /// <summary>The connections to the back office (port 11115) on this machine: inode and state.</summary>
+        static (string Inode, string State)[] Connections() => File.ReadLines("/proc/net/tcp6").Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(s => s[2].EndsWith(":2B6B")).Select(s => (s[9], s[3])).ToArray();
+
+        /// <summary>Those of earlier phones, which may have been switched off in the middle of an exchange.</summary>
+        readonly string[] earlierConnections = Connections().Select(c => c.Inode).ToArray();
+
+        /// <summary>Whether the phone, within a second, has closed each connection whose exchange ended: none waits half-closed by the back office.</summary>
+        public bool ConnectionsClosed() => SpinWait.SpinUntil(() => !Connections().Any(c => c.State == "08" && !earlierConnections.Contains(c.Inode)), 1000);
+
         /// <summary>A line on the back office's operator console.</summary>
         public void Operator(string line) => new OperatorConsole(Office).Execute(line);
 

@@ -35,6 +35,7 @@ namespace LorbeRo.Tests
             h.Do("ОК", "Отправлено !");
             lock (h.Office.State)
                 Assert.Equal(1001, h.Office.State.Blobs.Single(b => b.Info.PATH == "Akt_Sign").CLNID);
+            Assert.True(h.ConnectionsClosed());
         }
 
         [Fact]

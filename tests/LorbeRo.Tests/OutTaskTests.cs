@@ -51,6 +51,7 @@ namespace LorbeRo.Tests
                 Assert.Equal((DocTaskState.InQueue, "Нужна помощь", 1), (task.STATE, task.NOTE, task.PARAMS.BLANKTYPEID));
                 Assert.Equal(new[] { "Sign", "Cln" }, h.Office.State.Blobs.Where(b => b.TASKID == id).Select(b => b.Info.PATH));
             }
+            Assert.True(h.ConnectionsClosed());
         }
 
         [Fact]
