@@ -28,12 +28,15 @@ namespace LorbeRo.Tests
             h.Do(h.Picture(), "(image)");
         }
 
-        public static void Sign(this Harness h)
+        /// <summary>Signs the task shown and goes back to it; returns the signing page's model.</summary>
+        public static LorbeRo.PageModels.SignPageModel Sign(this Harness h)
         {
             h.On("Подпись клиента", "tap", "signature pad");
+            var sign = (LorbeRo.PageModels.SignPageModel)Stubs.TopPage.Current.BindingContext;
             h.On("signature pad", "draw", "1 strokes", "10,10 50,80 120,20 200,90");
             h.Do("back");
             h.Shows(@"Подпись клиента \(tap\)\n *\d+\. \(image\)");
+            return sign;
         }
 
         static readonly string[] BlankTypes = { "Электронный полис", "Временное свидетельство", "Бумажный полис" };

@@ -45,16 +45,12 @@ namespace LorbeRo.Tests
         public void SignsAndViewsTheSignature()
         {
             h.OpenTask();
-            h.On("Подпись клиента", "tap", "signature pad");
-            var pad = (LorbeRo.PageModels.SignPageModel)Stubs.TopPage.Current.BindingContext;
-            h.On("signature pad", "draw", "1 strokes", "10,10 50,80 120,20 200,90");
-            h.Do("back");
-            h.Shows(@"Подпись клиента \(tap\)\n *\d+\. \(image\)");
+            var sign = h.Sign();
             // The pad is no longer polled once its page is gone.
-            pad.Points = null;
+            sign.Points = null;
             System.Threading.Thread.Sleep(300);
             h.Idle();
-            Assert.Null(pad.Points);
+            Assert.Null(sign.Points);
             h.Do($"tap {h.N("Подпись клиента") + 1}", "Открыть");
             var open = h.Do("Открыть", "[open] ");
             var file = open.Split("[open] ")[1].Split(" (image/*)")[0];
