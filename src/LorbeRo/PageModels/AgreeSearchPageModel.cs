@@ -37,8 +37,7 @@ namespace LorbeRo.PageModels
         
         public void CreateParams()
         {
-            var search = new SearchParams();
-            Search = search;
+            Search = new SearchParams();
         }
 
         public override void ReverseInit(object returnedData)

@@ -69,8 +69,7 @@ namespace LorbeRo.PageModels
             base.Init(initData);
             if (initData != null)
             {
-                var task = (DocTask)initData;
-                Task = task;
+                Task = (DocTask)initData;
             }
             else
             {
@@ -125,8 +124,7 @@ namespace LorbeRo.PageModels
         public async Task<byte[]> RotateImageBytes(byte[] imageBytes, int degrees)
         {
             var meter = DependencyService.Get<IImageSizeMeter>();
-            var res = await meter.RotateImage(imageBytes, degrees);
-            return res;
+            return await meter.RotateImage(imageBytes, degrees);
         }
 
         /// <summary>
@@ -649,10 +647,7 @@ namespace LorbeRo.PageModels
 
         public static string GetRootPath()
         {
-            string path = string.Empty;
-            path = TaltaRex.Droid.VedroFuncs.GetSdCardPath();
-
-            return path;
+            return TaltaRex.Droid.VedroFuncs.GetSdCardPath();
         }
 
         /// <summary>

@@ -28,8 +28,7 @@ namespace LorbeRo.PageModels {
 
 
 		public override void Init(object initData) {
-			var data = initData as DocSearchResult;
-			Result = data;
+			Result = initData as DocSearchResult;
 
 			CurrentPage.FindByName<ListView>("lv").ItemTapped += ItemTapped;
 

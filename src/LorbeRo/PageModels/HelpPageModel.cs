@@ -28,8 +28,7 @@ namespace LorbeRo.PageModels {
 		public string FilesDirPath => GetPath();
 
 		public string GetPath() {
-			var path = VedroFuncs.GetFilesDirPath();
-			return path;
+			return VedroFuncs.GetFilesDirPath();
 		}
 
 
@@ -85,7 +84,7 @@ namespace LorbeRo.PageModels {
 
 			var fileData = new FileData() { DataArray = dataArray, FileName = "agentDb.zip" };
 			try {
-				var sres = await CrossFilePicker.Current.SaveFile(fileData);
+				await CrossFilePicker.Current.SaveFile(fileData);
 			}
 			catch (System.Exception ex) {
 				// The message shows the database path, not the archive's name.

@@ -451,8 +451,7 @@ namespace LorbeRo.PageModels
 
         public void InitRootPage()
         {
-            RootPage page = new RootPage();
-            Application.Current.MainPage = page;
+            Application.Current.MainPage = new RootPage();
         }
     }
 }

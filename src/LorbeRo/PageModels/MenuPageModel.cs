@@ -481,13 +481,10 @@ namespace LorbeRo.PageModels
                 // previous state on that page.
                 if (item.RecreateAlways)
                 {
-                    var type = item.PageModelType;
-                    item.Page = CreateNavContainer(type, item.Title, item.Data);
+                    item.Page = CreateNavContainer(item.PageModelType, item.Title, item.Data);
                 }
 
-                var page = item.Page;
-
-                SetDetail(page);
+                SetDetail(item.Page);
             }
         }
         /// <summary>

@@ -726,9 +726,7 @@ namespace LorbeRo.PageModels
 
         public bool CanContinueWork()
         {
-            // res is always true, so the result depends only on the task being in the New state.
-            const bool res = true;
-            return res && Task.State == DocTaskState.New;
+            return Task.State == DocTaskState.New;
         }
         public async Task<byte[]> ResizeBytes(byte[] imageData, int maxSize = 1600, int quality = 100)
         {
@@ -745,10 +743,9 @@ namespace LorbeRo.PageModels
                         throw new Exception("Пустое фото !");
                     }
 
-                    int newSize = maxSize;
                     // Resize takes one size, which Plugin.ImageEdit uses as the limit for the
                     // longer side.
-                    image.Resize(newSize);
+                    image.Resize(maxSize);
 
                     App.Dbg($"newSize = {image.Width} x {image.Height}");
 
@@ -777,8 +774,7 @@ namespace LorbeRo.PageModels
                         throw new Exception("Пустое фото !");
                     }
 
-                    int newSize = maxSize;
-                    image.Resize(newSize);
+                    image.Resize(maxSize);
 
                     App.Dbg("resize 1 = " + sw.StopAndGet());
 

@@ -176,8 +176,7 @@ namespace LorbeRo.PageModels
 
         private async Task<byte[]> GetSignBytesFromScreenshot()
         {
-            var bytes = await DependencyService.Get<IScreenshotManager>().CaptureElementAsync(Pad);
-            return bytes;
+            return await DependencyService.Get<IScreenshotManager>().CaptureElementAsync(Pad);
         }
 
         public async Task<byte[]> GetSignBytesNew()
@@ -198,8 +197,7 @@ namespace LorbeRo.PageModels
             }
             if (bytes == null || bytes.Length == 0)
                 return null;
-            var t = CrossImageEdit.Current.CreateImageAsync(bytes);
-            var image = await t;
+            var image = await CrossImageEdit.Current.CreateImageAsync(bytes);
             // Resizing and encoding run on a worker thread to keep the UI responsive; the longest
             // side is capped at SignMaxWidthHeight.
             return await System.Threading.Tasks.Task.Run(() => image.Resize(SignMaxWidthHeight).ToJpeg(SignQuality));
@@ -222,12 +220,11 @@ namespace LorbeRo.PageModels
                     // Only outgoing tasks also get a 128 px thumbnail at quality 80.
                     if (Task.Direction == TaskDirection.Out)
                     {
-                        var tmp = CrossImageEdit.Current.CreateImageAsync(bytes);
-                        var image1 = await tmp;
+                        var image = await CrossImageEdit.Current.CreateImageAsync(bytes);
                         await System.Threading.Tasks.Task.Run(() =>
                         {
-                            var bytes1 = image1.Resize(128).ToJpeg(80);
-                            Task.SignaturePhoto.ThumbBytes = bytes1;
+                            var thumbBytes = image.Resize(128).ToJpeg(80);
+                            Task.SignaturePhoto.ThumbBytes = thumbBytes;
                         });
                     }
                     // The callback runs before the cache save, so the cached task includes

@@ -423,8 +423,7 @@ namespace LorbeRo.PageModels
             });
 
             var tupleData = initData as Tuple<object, object>;
-            var tasks = tupleData.Item1 as  ObservableCollection<DocTask>;
-            Tasks = tasks;
+            Tasks = tupleData.Item1 as ObservableCollection<DocTask>;
             if (Tasks != null)
             {
                 Tasks.CollectionChanged += (object sender, NotifyCollectionChangedEventArgs args) =>
@@ -436,8 +435,7 @@ namespace LorbeRo.PageModels
 
             if (tupleData.Item2 != null)
             {
-                var tasksOut = tupleData.Item2 as ObservableCollection<DocTask>;
-                TasksOut = tasksOut;
+                TasksOut = tupleData.Item2 as ObservableCollection<DocTask>;
                 if (TasksOut != null)
                 {
                     TasksOut.CollectionChanged += (object sender, NotifyCollectionChangedEventArgs args) =>
