@@ -364,7 +364,7 @@ namespace LorbeRo.PageModels
                     await FillClnBytes(img, imageData, fillThumbBytes);
                     App.Dbg("FillClnBytes = " + swTest.StopAndGet());
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     await _dialog.ShowError("Ошибка преобраования фото: " + ex.Message);
                     return photo;
@@ -397,7 +397,7 @@ namespace LorbeRo.PageModels
                 await _dialog.HideLoading();
                 return img;
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 await _dialog.ShowError("Ошибка получения фото: " + ex.Message);
                 return photo;
@@ -520,12 +520,12 @@ namespace LorbeRo.PageModels
             if (!pickFromGallery)
                 try
                 {
-                    if (System.IO.File.Exists(filePath))
+                    if (File.Exists(filePath))
                     {
-                        System.IO.File.Delete(filePath);
+                        File.Delete(filePath);
                     }
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     await _dialog.ShowError("Ошибка удаления временного файла:" + ex.Message);
                 }
@@ -631,9 +631,9 @@ namespace LorbeRo.PageModels
 
             if (createIfNotExists)
             {
-                if (!System.IO.Directory.Exists(rootDir))
+                if (!Directory.Exists(rootDir))
                 {
-                    System.IO.Directory.CreateDirectory(rootDir);
+                    Directory.CreateDirectory(rootDir);
                 }
             }
             return rootDir;
@@ -682,7 +682,7 @@ namespace LorbeRo.PageModels
                         IsBusy = true;
                         agentUpdates = await _aisService.DoAgentUpdates();
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
                         await _dialog.ShowError("Ошибка получения обновлений: " + ex.Message);
                         IsBusy = false;
@@ -711,7 +711,7 @@ namespace LorbeRo.PageModels
 
                         var pathCln = GetPathCln(dir, Task);
                         var pathSign = GetPathSign(dir, Task);
-                        if (System.IO.File.Exists(pathCln) || System.IO.File.Exists(pathSign))
+                        if (File.Exists(pathCln) || File.Exists(pathSign))
                         {
                             res = await _dialog.ConfirmAsync("Внимание !", $"Имеются сохраненные фото. Удалить фото с диска ?", "Да", "Нет");
                             // Declining to delete the saved photos aborts the whole task removal,
@@ -721,8 +721,8 @@ namespace LorbeRo.PageModels
                             {
                                 // File.Delete does nothing for a missing file, so only one of the
                                 // two photos needs to exist.
-                                System.IO.File.Delete(pathCln);
-                                System.IO.File.Delete(pathSign);
+                                File.Delete(pathCln);
+                                File.Delete(pathSign);
                             }
                             catch (Exception ex)
                             {

@@ -216,9 +216,9 @@ namespace LorbeRo.PageModels
 
         public async Task DoLoginEx()
         {
-            if (!string.IsNullOrEmpty(LorbeRo.Settings.PassWord))
+            if (!string.IsNullOrEmpty(Settings.PassWord))
             {
-                LorbeRo.Settings.PassWord = string.Empty;
+                Settings.PassWord = string.Empty;
             }
 
             Base.Current.IsOffline = false;
@@ -234,13 +234,13 @@ namespace LorbeRo.PageModels
                 return;
             }
 
-            if (string.IsNullOrEmpty(LorbeRo.Settings.UserName.Trim()) ||
-                !LorbeRo.Settings.UserName.Equals(UserName.Trim(), StringComparison.InvariantCultureIgnoreCase))
+            if (string.IsNullOrEmpty(Settings.UserName.Trim()) ||
+                !Settings.UserName.Equals(UserName.Trim(), StringComparison.InvariantCultureIgnoreCase))
             {
-                LorbeRo.Settings.Token = string.Empty;
+                Settings.Token = string.Empty;
             }
 
-            var token = LorbeRo.Settings.Token;
+            var token = Settings.Token;
 
             var pass64 = string.Empty;
             if (string.IsNullOrEmpty(token))
@@ -310,8 +310,8 @@ namespace LorbeRo.PageModels
 
             if (Login.receiveInfo.IsOk())
             {
-                LorbeRo.Settings.UserName = UserName;
-                LorbeRo.Settings.Token = Login.receiveInfo.Token;
+                Settings.UserName = UserName;
+                Settings.Token = Login.receiveInfo.Token;
 
                 TaltaRex.Models.CLN_CLIENTS clnClient = Login.receiveInfo.USER.CLN;
 
@@ -334,7 +334,7 @@ namespace LorbeRo.PageModels
                 return;
             }
             // A refused saved token is dropped, so the next try logs in with the password.
-            LorbeRo.Settings.Token = string.Empty;
+            Settings.Token = string.Empty;
             this.BusyFalse();
             await _dialog.ShowError("Ошибка авторизации:\n" + Login.receiveInfo.ERRMSG);
         }
@@ -417,8 +417,8 @@ namespace LorbeRo.PageModels
                     }
                 }
 
-                LorbeRo.Settings.UserName = UserName;
-                LorbeRo.Settings.PassWord = pass;
+                Settings.UserName = UserName;
+                Settings.PassWord = pass;
 
                 TaltaRex.Models.CLN_CLIENTS clnClient = null;
                 try
@@ -444,8 +444,8 @@ namespace LorbeRo.PageModels
             IsBusy = false;
             await _dialog.ShowError("Ошибка авторизации:\n" + Login.receiveInfo.ERRMSG);
             Password = string.Empty;
-            LorbeRo.Settings.UserName = null;
-            LorbeRo.Settings.PassWord = null;
+            Settings.UserName = null;
+            Settings.PassWord = null;
             pass = null;
         }
 

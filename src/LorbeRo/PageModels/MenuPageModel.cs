@@ -523,7 +523,7 @@ namespace LorbeRo.PageModels
 
         public async Task proc3()
         {
-            throw new System.Exception("test exception");
+            throw new Exception("test exception");
         }
 
         public Command TestPingCommand => new Command(async () =>

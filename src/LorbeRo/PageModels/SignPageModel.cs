@@ -110,7 +110,7 @@ namespace LorbeRo.PageModels
             _dialog = dialog;
         }
 
-        protected override void ViewIsAppearing(object sender, System.EventArgs e)
+        protected override void ViewIsAppearing(object sender, EventArgs e)
         {
             base.ViewIsAppearing(sender, e);
             _hidden = false;

@@ -350,7 +350,7 @@ namespace LorbeRo.PageModels
                 return;
             }
 
-            var nav = CurrentPage as Xamarin.Forms.TabbedPage;
+            var nav = CurrentPage as TabbedPage;
 
             if (CanOutTask)
             {
@@ -448,7 +448,7 @@ namespace LorbeRo.PageModels
 
 
 
-            var lv = ((Page) CurrentPage).FindByName<ListView>("lv");
+            var lv = CurrentPage.FindByName<ListView>("lv");
             lv.ItemTapped += ItemTapped;
         }
 
