@@ -171,7 +171,7 @@ namespace LorbeRo.PageModels {
 
 		public Command ScanCommand => new Command(async () => {
 
-			MobileBarcodeScanningOptions msg = new MobileBarcodeScanningOptions() {
+			MobileBarcodeScanningOptions options = new MobileBarcodeScanningOptions() {
 				PossibleFormats = new List<ZXing.BarcodeFormat>
 				{
 					ZXing.BarcodeFormat.PDF_417
@@ -186,7 +186,7 @@ namespace LorbeRo.PageModels {
 
 			};
 
-			await ScanQr(msg, "Сканируйте полис", async result => {
+			await ScanQr(options, "Сканируйте полис", async result => {
 
 				var code = result.Text;
 
@@ -197,27 +197,27 @@ namespace LorbeRo.PageModels {
 					// Characters 2 to 8 of the scanned text carry the number; each character's
 					// code becomes two hex digits, so seven characters give a 14-digit hex string,
 					// which fits in a long.
-					var findENP = code.Substring(2, 7);
-					string full = "";
+					var enpChars = code.Substring(2, 7);
+					string hex = "";
 
 					// Every code is padded to two digits; a code above 0xFF would yield more and
 					// shift the rest of the string.
 					for (int c = 0; c < 7; c++) {
-						int tt = findENP[c];
-						string encode = tt.ToString("X");
+						int charCode = enpChars[c];
+						string encode = charCode.ToString("X");
 						if (encode.Length == 1) {
 							encode = "0" + encode;
 						}
-						full += encode;
+						hex += encode;
 					}
 
-					long le = 0;
-					if (!long.TryParse(full, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out le)) {
+					long number = 0;
+					if (!long.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out number)) {
 						throw new Exception("Ошибка парсинга");
 					}
 					// The decimal value can lose leading zeros; padding restores 14- or 15-digit
 					// results to the 16 digits that Check requires.
-					enp = le.ToString();
+					enp = number.ToString();
 					if (enp.Length == 15) {
 						enp = "0" + enp;
 					}
@@ -299,8 +299,8 @@ namespace LorbeRo.PageModels {
 				}
 				// Rounds the sum up to the next multiple of ten and subtracts the sum; for a sum
 				// of 43 this gives 50 - 43 = 7, which must equal the last digit.
-				int s1 = (sum + 9) / 10 % sum * 10 - sum;
-				if (enpBytes[15] == s1) {
+				int checkDigit = (sum + 9) / 10 % sum * 10 - sum;
+				if (enpBytes[15] == checkDigit) {
 					return 0;
 				}
 				return 2;
