@@ -54,12 +54,12 @@ namespace LorbeRo.PageModels {
 		async void ItemTapped(object sender, ItemTappedEventArgs e) {
 			((ListView)sender).SelectedItem = null; // cancel selection
 
-			var sres = e.Item as DocInfo;
+			var doc = e.Item as DocInfo;
 
 			// When picking for the give-policy page, the tapped document goes back through
 			// ReverseInit instead of starting a task.
 			if (IsFromGivePolicy()) {
-				await CoreMethods.PopPageModel(sres);
+				await CoreMethods.PopPageModel(doc);
 				return;
 			}
 
@@ -68,7 +68,7 @@ namespace LorbeRo.PageModels {
 			if (!ans)
 				return;
 
-			var task = await _aisService.AddTaskByDoc(sres);
+			var task = await _aisService.AddTaskByDoc(doc);
 			await CoreMethods.PushPageModel<TaskDetailPageModel>(task);
 
 		}

@@ -51,7 +51,7 @@ namespace LorbeRo.PageModels {
 			// The cache is flushed before reading so pending writes reach the export.
 			_cache.Flush();
 
-			var dbPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "agentDb.zip");
+			var zipPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "agentDb.zip");
 
 			byte[] dataArray = null;
 			using (MemoryStream zipToOpen = new MemoryStream()) {
@@ -60,14 +60,14 @@ namespace LorbeRo.PageModels {
 				// not written.
 				using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Create)) {
 
-					var data = await _cache.GetAllKeys();
+					var keys = await _cache.GetAllKeys();
 					// Each cache key becomes one archive entry holding that key's raw bytes.
-					foreach (var key in data) {
+					foreach (var key in keys) {
 
 						var val = await _cache.Get(key);
-						ZipArchiveEntry readmeEntry = archive.CreateEntry(key);
+						ZipArchiveEntry entry = archive.CreateEntry(key);
 
-						using (StreamWriter writer = new StreamWriter(readmeEntry.Open())) {
+						using (StreamWriter writer = new StreamWriter(entry.Open())) {
 							writer.BaseStream.Write(val, 0, val.Length);
 						}
 
@@ -78,7 +78,7 @@ namespace LorbeRo.PageModels {
 				dataArray = zipToOpen.ToArray();
 				// A copy is also written to the personal folder, replacing any earlier export
 				// there.
-				File.WriteAllBytes(dbPath, dataArray);
+				File.WriteAllBytes(zipPath, dataArray);
 			}
 
 

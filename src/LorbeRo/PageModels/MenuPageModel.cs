@@ -404,9 +404,9 @@ namespace LorbeRo.PageModels
                     if (args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add ||
                         args.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
                     {
-                        int c = 0;
-                        int.TryParse(MyStr, out c);
-                        MyStr = c.ToString();
+                        int count = 0;
+                        int.TryParse(MyStr, out count);
+                        MyStr = count.ToString();
                     }
                 };
             }
@@ -432,10 +432,10 @@ namespace LorbeRo.PageModels
             {
                 App.Dbg("Add menu item " + menuItem.Title + " " + menuItem.PageModelType.FullName);
 
-                var pageModel = CreateNavContainer(menuItem.PageModelType, menuItem.Title, menuItem.Data);
-                menuItem.Page = pageModel;
+                var navContainer = CreateNavContainer(menuItem.PageModelType, menuItem.Title, menuItem.Data);
+                menuItem.Page = navContainer;
                 Items.Add(menuItem);
-                return pageModel;
+                return navContainer;
             }
 
             public virtual FreshNavigationContainer CreateNavContainer(Type pageModelType, string name, object data = null)

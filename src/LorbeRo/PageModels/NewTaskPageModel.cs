@@ -1068,7 +1068,7 @@ namespace LorbeRo.PageModels
                 return;
 
             // Counts slots added or removed; the re-sort below runs only when something changed.
-            int steps = 0;
+            int changedSlots = 0;
 
             foreach (var step in Cat.Steps)
             {
@@ -1082,7 +1082,7 @@ namespace LorbeRo.PageModels
                     {
                         photo = new DocPhoto();
                         Cat.AddPhoto(photo, step);
-                        steps++;
+                        changedSlots++;
                     }
                 }
                 else
@@ -1103,7 +1103,7 @@ namespace LorbeRo.PageModels
                         {
                             photo = new DocPhoto();
                             Cat.AddPhoto(photo, step);
-                            steps++;
+                            changedSlots++;
                         }
                     }
                     else
@@ -1113,13 +1113,13 @@ namespace LorbeRo.PageModels
                             // Removes by step name, so every photo whose step has the same name
                             // goes, not just this one.
                             Cat.DeletePhotosByStepName(step.NAME);
-                            steps++;
+                            changedSlots++;
                         }
                     }
                 }
             }
 
-            if (steps > 0)
+            if (changedSlots > 0)
             {
                 // New slots are appended at the end, so the list is sorted again by the step's
                 // ORDER_NUM; the slot order in the list follows the step order.

@@ -76,8 +76,8 @@ namespace LorbeRo.PageModels
             var yes = await _dialog.ConfirmAsync("Внимание !", "Отправить фото документа ?", "ОК", "Отмена");
             if (!yes)
                 return;
-            var signBytes = Bytes;
-            if (signBytes == null || signBytes.Length == 0)
+            var passportBytes = Bytes;
+            if (passportBytes == null || passportBytes.Length == 0)
             {
                 await _dialog.ShowError("Нечего отправлять");
                 return;
@@ -87,7 +87,7 @@ namespace LorbeRo.PageModels
             string taskId;
             try
             {
-                taskId = await _aisService.SendPassport(signBytes, _dialog);
+                taskId = await _aisService.SendPassport(passportBytes, _dialog);
             }
             catch (Exception ex)
             {

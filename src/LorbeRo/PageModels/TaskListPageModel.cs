@@ -727,17 +727,17 @@ namespace LorbeRo.PageModels
 
                     if (!string.IsNullOrEmpty(Stat?.AvgWaitTime))
                     {
-                        var ts = Stat.AvgWaitTime.Split(':');
-                        if (ts.Length == 2)
+                        var waitParts = Stat.AvgWaitTime.Split(':');
+                        if (waitParts.Length == 2)
                         {
-                            int ts1;
-                            if (int.TryParse(ts[0], out ts1))
+                            int minutes;
+                            if (int.TryParse(waitParts[0], out minutes))
                             {
-                                newTask.EstimatedEndTime = newTask.CREATE_DATE.AddMinutes(ts1);
-                                int ts2;
-                                if (int.TryParse(ts[1], out ts2))
+                                newTask.EstimatedEndTime = newTask.CREATE_DATE.AddMinutes(minutes);
+                                int seconds;
+                                if (int.TryParse(waitParts[1], out seconds))
                                 {
-                                    newTask.EstimatedEndTime = newTask.EstimatedEndTime.AddSeconds(ts2);
+                                    newTask.EstimatedEndTime = newTask.EstimatedEndTime.AddSeconds(seconds);
                                 }
                             }
                         }
