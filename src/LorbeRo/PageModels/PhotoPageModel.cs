@@ -24,16 +24,16 @@ namespace LorbeRo.PageModels
             }
         }
 
-        private WebViewSource _sou;
+        private WebViewSource _source;
 
-        public WebViewSource Sou
+        public WebViewSource Source
         {
-            get => _sou;
+            get => _source;
             set
             {
-                if (Equals(_sou, value))
+                if (Equals(_source, value))
                     return;
-                _sou = value;
+                _source = value;
                 RaisePropertyChanged();
             }
         }
