@@ -72,10 +72,10 @@ namespace LorbeRo
             {
                 Task.Run(async () =>
                 {
-                    var list2 = await CrossTextToSpeech.Current.GetInstalledLanguages();
-                    App.Dbg($"GetInstalledLanguages Count = {list2.Count()}");
+                    var locales = await CrossTextToSpeech.Current.GetInstalledLanguages();
+                    App.Dbg($"GetInstalledLanguages Count = {locales.Count()}");
 
-                    if (list2.Any(locale => string.Equals(locale.Language, custom.SPEAK_LANGUAGE) && string.Equals(locale.Country, custom.SPEAK_COUNTRY)))
+                    if (locales.Any(locale => string.Equals(locale.Language, custom.SPEAK_LANGUAGE) && string.Equals(locale.Country, custom.SPEAK_COUNTRY)))
                         await CrossTextToSpeech.Current.Speak(message, new CrossLocale { Language = custom.SPEAK_LANGUAGE, Country = custom.SPEAK_COUNTRY });
                 });
             }

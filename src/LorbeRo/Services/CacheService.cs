@@ -180,13 +180,13 @@ namespace LorbeRo.Services
             var photoIdList = GetTaskImgKeys(keys, task.GetId());
             if (photoIdList.Any())
             {
-                var sw1 = System.Diagnostics.Stopwatch.StartNew();
+                var stopwatch = System.Diagnostics.Stopwatch.StartNew();
                 App.Dbg("cache: getting all bytes");
                 // All of the task's image blobs are fetched in one batch, and FillPhotoBytes then
                 // only reads from this dictionary.
                 var dict = await BlobCache.Secure.Get(photoIdList);
-                sw1.Stop();
-                App.Dbg("cache: getted all bytes = " + sw1.ElapsedMilliseconds);
+                stopwatch.Stop();
+                App.Dbg("cache: getted all bytes = " + stopwatch.ElapsedMilliseconds);
 
                 // A missing signature gets an empty photo dated now, so FillPhotoBytes below
                 // always has an object to write the "sign" bytes into.
