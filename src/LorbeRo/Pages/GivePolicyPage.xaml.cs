@@ -21,30 +21,30 @@ namespace LorbeRo.Pages
 
             // Slider values are doubles, and the cast truncates toward zero, so 150.7 is stored
             // and shown as 150.
-            var itemID = (int)e.NewValue;
-            pageModel.ScanSettings.DelayBetweenAnalyzingFrames = itemID;
+            var delay = (int)e.NewValue;
+            pageModel.ScanSettings.DelayBetweenAnalyzingFrames = delay;
 
-            Lbl_DelayBetweenAnalyzingFrames.Text = itemID.ToString();
+            Lbl_DelayBetweenAnalyzingFrames.Text = delay.ToString();
         }
 
         public void OnSliderValueChanged_DelayBetweenContinuousScans(object sender, ValueChangedEventArgs e)
         {
             var pageModel = (GivePolicyPageModel)this.GetModel();
 
-            var itemID = (int)e.NewValue;
-            pageModel.ScanSettings.DelayBetweenContinuousScans = itemID;
+            var delay = (int)e.NewValue;
+            pageModel.ScanSettings.DelayBetweenContinuousScans = delay;
 
-            Lbl_DelayBetweenContinuousScans.Text = itemID.ToString();
+            Lbl_DelayBetweenContinuousScans.Text = delay.ToString();
         }
 
         public void OnSliderValueChanged_InitialDelayBeforeAnalyzingFrames(object sender, ValueChangedEventArgs e)
         {
             var pageModel = (GivePolicyPageModel)this.GetModel();
 
-            var itemID = (int)e.NewValue;
-            pageModel.ScanSettings.InitialDelayBeforeAnalyzingFrames = itemID;
+            var delay = (int)e.NewValue;
+            pageModel.ScanSettings.InitialDelayBeforeAnalyzingFrames = delay;
 
-            Lbl_InitialDelayBeforeAnalyzingFrames.Text = itemID.ToString();
+            Lbl_InitialDelayBeforeAnalyzingFrames.Text = delay.ToString();
         }
     }
 }

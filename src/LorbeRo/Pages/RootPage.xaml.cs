@@ -10,14 +10,14 @@ namespace LorbeRo.Pages
         public RootPage()
         {            
             // Passes this page as init data, so the menu model receives the root page.
-            var firstpage = FreshMvvm.FreshPageModelResolver.ResolvePageModel<MenuPageModel>(this);
+            var menuPage = FreshMvvm.FreshPageModelResolver.ResolvePageModel<MenuPageModel>(this);
 
             // A binding context that is not a MenuPageModel gives null here, and FillMenu then
             // throws.
-            var menuModel = firstpage.GetModel() as MenuPageModel;
+            var menuModel = menuPage.GetModel() as MenuPageModel;
 
             FillMenu(menuModel);
-            Base.Current.menu = firstpage;
+            Base.Current.menu = menuPage;
             Base.Current.masterDetailPage = this;
         }        
 
