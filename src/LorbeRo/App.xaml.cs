@@ -38,7 +38,7 @@ namespace LorbeRo
             InitializeComponent();
             // The flag name must match exactly and be enabled before any file share request is
             // made.
-            Xamarin.Essentials.ExperimentalFeatures.Enable("ShareFileRequest_Experimental");
+            ExperimentalFeatures.Enable("ShareFileRequest_Experimental");
 
             // Subscribing before the login page is created lets messages sent during its startup
             // still be shown.

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace LorbeRo.Controls
 {
-    public class ImageWithAnimation : Xamarin.Forms.Image
+    public class ImageWithAnimation : Image
     {
         #region Properties
 

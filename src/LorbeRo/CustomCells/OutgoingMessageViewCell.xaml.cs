@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 namespace LorbeRo.CustomCells
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OutgoingMessageViewCell : Xamarin.Forms.ViewCell
+    public partial class OutgoingMessageViewCell : ViewCell
     {
         public OutgoingMessageViewCell()
         {

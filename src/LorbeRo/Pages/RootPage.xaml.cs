@@ -10,7 +10,7 @@ namespace LorbeRo.Pages
         public RootPage()
         {            
             // Passes this page as init data, so the menu model receives the root page.
-            var menuPage = FreshMvvm.FreshPageModelResolver.ResolvePageModel<MenuPageModel>(this);
+            var menuPage = FreshPageModelResolver.ResolvePageModel<MenuPageModel>(this);
 
             // A binding context that is not a MenuPageModel gives null here, and FillMenu then
             // throws.

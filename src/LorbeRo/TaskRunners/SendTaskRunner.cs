@@ -43,7 +43,7 @@ namespace LorbeRo.TaskRunners
 
         public static async Task SendTask(int docTaskId)
         {
-            var aisService = FreshMvvm.FreshIOC.Container.Resolve<TaltaRex.IAisService>();
+            var aisService = FreshIOC.Container.Resolve<TaltaRex.IAisService>();
             var tasksInner = aisService.JustGetTaskList();
             var sendTask = tasksInner.FirstOrDefault(task => task.ID == docTaskId);
             if (sendTask == null)
