@@ -43,8 +43,7 @@ namespace LorbeRo
             // Subscribing before the login page is created lets messages sent during its startup
             // still be shown.
             SubscribeToMessages();
-            var navigationPage = FreshPageModelResolver.ResolvePageModel<LoginPageModel>();
-            MainPage = navigationPage;
+            MainPage = FreshPageModelResolver.ResolvePageModel<LoginPageModel>();
         }
 
         public static void Dbg(object msg, bool pasteDate = true)
@@ -66,8 +65,7 @@ namespace LorbeRo
             var obj = GetResource(name);
             // A null resource falls back to Color.Accent; a non-Color value throws
             // InvalidCastException.
-            var res = obj != null ? (Color)obj : Color.Accent;
-            return res;
+            return obj != null ? (Color)obj : Color.Accent;
         }
 
         protected override void OnStart()

@@ -83,14 +83,13 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 // DateTime equality compares ticks only, so two dates differing only in Kind count
                 // as equal and raise no change.
                 if ((System.DateTime.Equals(this.createDate, value) != true))
                 {
-                    object oldValue = self.CREATE_DATE;
+                    object oldValue = this.CREATE_DATE;
                     this.createDate = value;
-                    object newValue = self.CREATE_DATE;
+                    object newValue = this.CREATE_DATE;
                     OnPropertyChanged("CREATE_DATE", oldValue, newValue);
                 }
             }
@@ -104,14 +103,13 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 // Nullable.Equals treats two nulls as equal and null versus a value as different,
                 // so clearing a set id raises a change.
                 if ((System.Nullable.Equals(this.USERID, value) != true))
                 {
-                    object oldValue = self.USERID;
+                    object oldValue = this.USERID;
                     this.userId = value;
-                    object newValue = self.USERID;
+                    object newValue = this.USERID;
                     OnPropertyChanged("USERID", oldValue, newValue);
                 }
             }
@@ -125,12 +123,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.Nullable.Equals(this.CLNID, value) != true))
                 {
-                    object oldValue = self.CLNID;
+                    object oldValue = this.CLNID;
                     this.clnId = value;
-                    object newValue = self.CLNID;
+                    object newValue = this.CLNID;
                     OnPropertyChanged("CLNID", oldValue, newValue);
                 }
             }
@@ -144,12 +141,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.Nullable.Equals(this.TYPEID, value) != true))
                 {
-                    object oldValue = self.TYPEID;
+                    object oldValue = this.TYPEID;
                     this.typeId = value;
-                    object newValue = self.TYPEID;
+                    object newValue = this.TYPEID;
                     OnPropertyChanged("TYPEID", oldValue, newValue);
                 }
             }
@@ -163,14 +159,13 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 // Ordinal comparison makes a change in letter case count as a change; null and
                 // empty string are treated as different values.
                 if ((System.String.Equals(this.text, value, StringComparison.Ordinal) != true))
                 {
-                    object oldValue = self.TEXT;
+                    object oldValue = this.TEXT;
                     this.text = value;
-                    object newValue = self.TEXT;
+                    object newValue = this.TEXT;
                     OnPropertyChanged("TEXT", oldValue, newValue);
                 }
             }
@@ -184,15 +179,14 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 // Object.Equals on arrays compares references, so assigning a new array with
                 // identical bytes still raises a change, while editing the current array in place
                 // raises none.
                 if ((System.Object.Equals(this.FULL_BYTES, value) != true))
                 {
-                    object oldValue = self.FULL_BYTES;
+                    object oldValue = this.FULL_BYTES;
                     this.fullBytes = value;
-                    object newValue = self.FULL_BYTES;
+                    object newValue = this.FULL_BYTES;
                     OnPropertyChanged("FULL_BYTES", oldValue, newValue);
                 }
             }
@@ -206,14 +200,13 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 // Same reference comparison as FULL_BYTES: replace the thumbnail array rather than
                 // mutate it, or listeners are not told.
                 if ((System.Object.Equals(this.THUMB_BYTES, value) != true))
                 {
-                    object oldValue = self.THUMB_BYTES;
+                    object oldValue = this.THUMB_BYTES;
                     this.thumbBytes = value;
-                    object newValue = self.THUMB_BYTES;
+                    object newValue = this.THUMB_BYTES;
                     OnPropertyChanged("THUMB_BYTES", oldValue, newValue);
                 }
             }
@@ -227,12 +220,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.String.Equals(this.fileName, value, StringComparison.Ordinal) != true))
                 {
-                    object oldValue = self.FILENAME;
+                    object oldValue = this.FILENAME;
                     this.fileName = value;
-                    object newValue = self.FILENAME;
+                    object newValue = this.FILENAME;
                     OnPropertyChanged("FILENAME", oldValue, newValue);
                 }
             }
@@ -250,12 +242,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.Nullable.Equals(this.TO_USERID, value) != true))
                 {
-                    object oldValue = self.TO_USERID;
+                    object oldValue = this.TO_USERID;
                     this.toUserId = value;
-                    object newValue = self.TO_USERID;
+                    object newValue = this.TO_USERID;
                     OnPropertyChanged("TO_USERID", oldValue, newValue);
                 }
             }
@@ -269,12 +260,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.Nullable.Equals(this.TO_UNITID, value) != true))
                 {
-                    object oldValue = self.TO_UNITID;
+                    object oldValue = this.TO_UNITID;
                     this.toUnitId = value;
-                    object newValue = self.TO_UNITID;
+                    object newValue = this.TO_UNITID;
                     OnPropertyChanged("TO_UNITID", oldValue, newValue);
                 }
             }
@@ -288,12 +278,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.Nullable.Equals(this.TO_REGIONID, value) != true))
                 {
-                    object oldValue = self.TO_REGIONID;
+                    object oldValue = this.TO_REGIONID;
                     this.toRegionId = value;
-                    object newValue = self.TO_REGIONID;
+                    object newValue = this.TO_REGIONID;
                     OnPropertyChanged("TO_REGIONID", oldValue, newValue);
                 }
             }
@@ -307,12 +296,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.Nullable.Equals(this.TO_COMPANYID, value) != true))
                 {
-                    object oldValue = self.TO_COMPANYID;
+                    object oldValue = this.TO_COMPANYID;
                     this.toCompanyId = value;
-                    object newValue = self.TO_COMPANYID;
+                    object newValue = this.TO_COMPANYID;
                     OnPropertyChanged("TO_COMPANYID", oldValue, newValue);
                 }
             }
@@ -326,12 +314,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.Nullable.Equals(this.TO_GROUPID, value) != true))
                 {
-                    object oldValue = self.TO_GROUPID;
+                    object oldValue = this.TO_GROUPID;
                     this.toGroupId = value;
-                    object newValue = self.TO_GROUPID;
+                    object newValue = this.TO_GROUPID;
                     OnPropertyChanged("TO_GROUPID", oldValue, newValue);
                 }
             }
@@ -345,12 +332,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.Nullable.Equals(this.TO_CLNID, value) != true))
                 {
-                    object oldValue = self.TO_CLNID;
+                    object oldValue = this.TO_CLNID;
                     this.toClnId = value;
-                    object newValue = self.TO_CLNID;
+                    object newValue = this.TO_CLNID;
                     OnPropertyChanged("TO_CLNID", oldValue, newValue);
                 }
             }
@@ -364,12 +350,11 @@ namespace LorbeRo.Models.ChatModels
             }
             set
             {
-                DT_MESSAGES self = this;
                 if ((System.String.Equals(this.senderName, value, StringComparison.Ordinal) != true))
                 {
-                    object oldValue = self.SENDER_NAME;
+                    object oldValue = this.SENDER_NAME;
                     this.senderName = value;
-                    object newValue = self.SENDER_NAME;
+                    object newValue = this.SENDER_NAME;
                     OnPropertyChanged("SENDER_NAME", oldValue, newValue);
                 }
             }
