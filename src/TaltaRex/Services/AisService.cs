@@ -78,7 +78,7 @@ namespace TaltaRex.Services
             {
                 return;
             }
-            if (!LorbeRo.Base.Current.IsTaskListLoaded)
+            if (!Base.Current.IsTaskListLoaded)
             {
                 return;
             }
@@ -100,7 +100,7 @@ namespace TaltaRex.Services
             // The loop runs on a pool thread and keeps polling while _doCheckAgentUpdates is set
             // and a login exists. _agentUpdatesWorking is raised on each pass and lowered only
             // after the loop exits, which is what the wait loop above watches.
-            Task t = System.Threading.Tasks.Task.Run(async () =>
+            Task t = Task.Run(async () =>
             {
                 _doCheckAgentUpdates = true;
 
@@ -116,7 +116,7 @@ namespace TaltaRex.Services
                     }
                     catch (Exception ex)
                     {
-                        System.Console.WriteLine(ex);
+                        Console.WriteLine(ex);
                     }
                     // The stop flag and the login are checked again before sleeping, so that a
                     // logoff during the request ends the loop without waiting a full interval.
@@ -172,17 +172,17 @@ namespace TaltaRex.Services
         }
         public void ShowTaskListPage()
         {
-            LorbeRo.Base.Current.GetMenu().ShowTaskListPage();
+            Base.Current.GetMenu().ShowTaskListPage();
         }
 
         #endregion MESSAGE
 
         public Tuple<String, int> GetConnectParams()
         {
-            string ip = LorbeRo.Settings.AisHost;
+            string ip = Settings.AisHost;
             int port = 11115;
 
-            return System.Tuple.Create(ip, port);
+            return Tuple.Create(ip, port);
         }
 
         public async Task<TcpClient> GetTcpClient()
@@ -246,9 +246,9 @@ namespace TaltaRex.Services
         public async Task ResetUserCredentials()
         {
             //убираем сохраненного ранее пользователя
-            LorbeRo.Settings.UserName = null;
-            LorbeRo.Settings.PassWord = null;
-            LorbeRo.Settings.Token = null;
+            Settings.UserName = null;
+            Settings.PassWord = null;
+            Settings.Token = null;
         }
 
         /// <summary>
@@ -265,7 +265,7 @@ namespace TaltaRex.Services
                 await ResetUserCredentials();
             }
 
-            if (LorbeRo.Base.Current.IsOffline)
+            if (Base.Current.IsOffline)
             {
                 return;
             }
@@ -368,7 +368,7 @@ namespace TaltaRex.Services
             }
             catch (Exception e)
             {
-                System.Console.WriteLine("Error SendToken: " + e.Message);
+                Console.WriteLine("Error SendToken: " + e.Message);
             }
 
         }
@@ -621,7 +621,7 @@ namespace TaltaRex.Services
                 }
             }
 
-            if (LorbeRo.Base.Current.IsOffline)
+            if (Base.Current.IsOffline)
             {
                 if (_taskList == null)
                 {
@@ -676,7 +676,7 @@ namespace TaltaRex.Services
                 }
             }
 
-            if (LorbeRo.Base.Current.IsOffline)
+            if (Base.Current.IsOffline)
             {
                 if (_taskListOut == null)
                 {
@@ -691,7 +691,7 @@ namespace TaltaRex.Services
                 RefreshTaskListOut_Message();
             }
 
-            LorbeRo.Base.Current.ProcessStartupData();
+            Base.Current.ProcessStartupData();
 
             return _taskListOut;
         }
@@ -769,7 +769,7 @@ namespace TaltaRex.Services
 
             return list;
         }
-        public async Task<List<LorbeRo.Models.PvpInfo>?> GetPvpList()
+        public async Task<List<PvpInfo>?> GetPvpList()
         {
             ACommand comm = new ACommand();
             comm.Request.COMMAND = ACommandType.GET;
@@ -777,7 +777,7 @@ namespace TaltaRex.Services
             comm.Request.EXPSTYLES = new AExportStyle[] { AExportStyle.JSON };
             comm.Request.ONLYDATA = -1;
 
-            List<LorbeRo.Models.PvpInfo>? list = null;
+            List<PvpInfo>? list = null;
 
             // Отправляем команду
             App.Dbg(
@@ -791,7 +791,7 @@ namespace TaltaRex.Services
             {
                 string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
 
-                var resp = JsonConvert.DeserializeObject<DataResponse<LorbeRo.Models.PvpInfo>>(xmlUtf8);
+                var resp = JsonConvert.DeserializeObject<DataResponse<PvpInfo>>(xmlUtf8);
 
                 list = resp.Data.ToList();
 
@@ -985,7 +985,7 @@ namespace TaltaRex.Services
 
                 // This is set even when the server returned no data (res is null). It marks that a
                 // round has completed, not that updates were found.
-                LorbeRo.Base.Current.AgentUpdatesOneTimeProcessed = true;
+                Base.Current.AgentUpdatesOneTimeProcessed = true;
 
                 _isAgentUpdatesGetting = false;
 
@@ -2178,13 +2178,13 @@ namespace TaltaRex.Services
                 throw new Exception("Нет подключения к сети !");
             }
 
-            RestClient client = new RestClient(LorbeRo.Settings.PassportUrl);
+            RestClient client = new RestClient(Settings.PassportUrl);
             RestRequest request = new RestRequest("/scanpassport", Method.POST);
             request.AddHeader("USER_ID", _loginResult.receiveInfo.USERID.ToString());
             request.AddParameter("application/jpeg", bytes, ParameterType.RequestBody);
 
             IRestResponse Response = await client.ExecutePostTaskAsync(request);
-            if (Response.StatusCode == System.Net.HttpStatusCode.OK)
+            if (Response.StatusCode == HttpStatusCode.OK)
             {
                 if (string.IsNullOrEmpty(Response.Content))
                 {
@@ -2232,21 +2232,21 @@ namespace TaltaRex.Services
             {
                 Analytics.TrackEvent(name, properties);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                System.Console.WriteLine($"Error on Analytics.TrackEvent {name} : {ex}");
+                Console.WriteLine($"Error on Analytics.TrackEvent {name} : {ex}");
             }
         }
         /// <summary>
         /// Failures in crash reporting are ignored, so tracking never breaks the caller.
         /// </summary>
-        public void TrackError(System.Exception exception, IDictionary<string, string> properties = null, params ErrorAttachmentLog[] attachments)
+        public void TrackError(Exception exception, IDictionary<string, string> properties = null, params ErrorAttachmentLog[] attachments)
         {
             try
             {
                 Crashes.TrackError(exception, properties, attachments);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
 
             }
@@ -2526,7 +2526,7 @@ namespace TaltaRex.Services
         public async Task SendSignToServer(byte[] bytes, TcpClient client)
         {
             NetworkStream stream = client.GetStream();
-            Stream zipStream = LorbeRo.Base.Current.GetStream(client);
+            Stream zipStream = Base.Current.GetStream(client);
             if (zipStream == null)
             {
                 zipStream = stream;
@@ -2590,8 +2590,8 @@ namespace TaltaRex.Services
         {
             try
             {
-                var lastReportPath = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Fatal.log");
-                if (!System.IO.File.Exists(lastReportPath))
+                var lastReportPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Fatal.log");
+                if (!File.Exists(lastReportPath))
                 {
                     return null;
                 }
@@ -2619,7 +2619,7 @@ namespace TaltaRex.Services
                 await Reader.ReadAsync(client, (bytes, counter) =>
                 {
                     string respStr = Encoding.Unicode.GetString(bytes);
-                    resp = Newtonsoft.Json.JsonConvert.DeserializeObject<AResponse>(respStr);
+                    resp = JsonConvert.DeserializeObject<AResponse>(respStr);
 
                     if (resp.IsError())
                     {
@@ -2652,7 +2652,7 @@ namespace TaltaRex.Services
             App.Dbg("resized bytes length = " + respBytesLength);
 
             // When Base returns no wrapping stream, the raw network stream is used.
-            Stream zipStream = LorbeRo.Base.Current.GetStream(client);
+            Stream zipStream = Base.Current.GetStream(client);
             if (zipStream == null)
             {
                 zipStream = stream;
@@ -2854,13 +2854,13 @@ namespace TaltaRex.Services
 
         public void ShowMenu()
         {
-            LorbeRo.Base.Current.GetMenu().MDPage.IsPresented = true;
+            Base.Current.GetMenu().MDPage.IsPresented = true;
 
         }
 
         public void HideMenu()
         {
-            LorbeRo.Base.Current.GetMenu().MDPage.IsPresented = false;
+            Base.Current.GetMenu().MDPage.IsPresented = false;
 
         }
     }
