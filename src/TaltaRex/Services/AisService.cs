@@ -100,7 +100,7 @@ namespace TaltaRex.Services
             // The loop runs on a pool thread and keeps polling while _doCheckAgentUpdates is set
             // and a login exists. _agentUpdatesWorking is raised on each pass and lowered only
             // after the loop exits, which is what the wait loop above watches.
-            Task t = Task.Run(async () =>
+            _ = Task.Run(async () =>
             {
                 _doCheckAgentUpdates = true;
 
@@ -288,7 +288,7 @@ namespace TaltaRex.Services
             comm.Request.AddParam("P_CHANGE_USER", p_change_user ? 1 : 0, AParamType.IN, AParamDataType.NUMBER);
 
             // Errors are only logged. Logoff never throws for a server failure.
-            var p = await comm.Do(aResponse =>
+            await comm.Do(aResponse =>
             {
                 if (aResponse.IsError())
                 {
@@ -375,8 +375,7 @@ namespace TaltaRex.Services
 
         public async Task<string> GetAppVersion()
         {
-            var res = Plugin.VersionTracking.CrossVersionTracking.Current.CurrentVersion;
-            return res;
+            return Plugin.VersionTracking.CrossVersionTracking.Current.CurrentVersion;
         }
 
         public List<IPAddress> GetIpList()
@@ -392,8 +391,7 @@ namespace TaltaRex.Services
                     {
                         if (ip.Address.AddressFamily == AddressFamily.InterNetwork)
                         {
-                            var xxx = ip.Address;
-                            result.Add(xxx);
+                            result.Add(ip.Address);
                         }
                     }
                 }
@@ -852,8 +850,7 @@ namespace TaltaRex.Services
                 return 0;
             }
 
-            int? id = _taskListOut.Max(task => task.Messages.Max(message => message.ID));
-            return id;
+            return _taskListOut.Max(task => task.Messages.Max(message => message.ID));
         }
 
         /// <summary>
@@ -866,8 +863,7 @@ namespace TaltaRex.Services
             {
                 return 0;
             }
-            int? id = _taskListOut.Max(task => task.LastStateLogId);
-            return id;
+            return _taskListOut.Max(task => task.LastStateLogId);
         }
 
         /// <summary>
@@ -1521,7 +1517,7 @@ namespace TaltaRex.Services
 
         public ACommand GetCommandUploaByAgreeId(int? agreeid, List<BlobForSend> blobs)
         {
-            ACommand comm = new ACommand()
+            return new ACommand()
             {
                 Request = {
                         COMMAND = ACommandType.BLOBUPLOAD,
@@ -1530,12 +1526,11 @@ namespace TaltaRex.Services
                         BLOBS = blobs
                     }
             };
-            return comm;
         }
 
         public ACommand GetCommandUploadByTaskId(int? taskid, List<BlobForSend> blobs)
         {
-            ACommand comm = new ACommand()
+            return new ACommand()
             {
                 Request = {
                         COMMAND = ACommandType.BLOBUPLOAD,
@@ -1544,12 +1539,11 @@ namespace TaltaRex.Services
                         BLOBS = blobs
                     }
             };
-            return comm;
         }
 
         public ACommand GetCommandBlobList2(int? agreeid)
         {
-            ACommand comm = new ACommand()
+            return new ACommand()
             {
                 Request = {
                         COMMAND = ACommandType.BLOBLIST2,
@@ -1557,12 +1551,11 @@ namespace TaltaRex.Services
                         LOGID = GetLoginResult().receiveInfo.LOGID
                     }
             };
-            return comm;
         }
 
         public ACommand GetCommandBlobFull(int? blobid)
         {
-            ACommand comm = new ACommand()
+            return new ACommand()
             {
                 Request = {
                         COMMAND = ACommandType.BLOBFULL,
@@ -1570,7 +1563,6 @@ namespace TaltaRex.Services
                         LOGID = GetLoginResult().receiveInfo.LOGID
                     }
             };
-            return comm;
         }
 
         /// <summary>
@@ -1590,8 +1582,7 @@ namespace TaltaRex.Services
 
         public int? GetUserId()
         {
-            var id = GetLoginResult().receiveInfo.USERID;
-            return id;
+            return GetLoginResult().receiveInfo.USERID;
         }
 
         public async Task SendTaskMessage(int taskid, ChatMessage message)
