@@ -10,14 +10,12 @@ namespace TaltaRex.Addins
         /// </summary>
         public static byte[] DecompressBytes(byte[] compressedBytes)
         {
-            byte[] decompressedBytes = ZlibStream.UncompressBuffer(compressedBytes);
-            return decompressedBytes;
+            return ZlibStream.UncompressBuffer(compressedBytes);
         }
 
         public static byte[] CompressBytes(byte[] sourceBytes)
         {
-            byte[] compressedBytes = ZlibStream.CompressBuffer(sourceBytes);
-            return compressedBytes;
+            return ZlibStream.CompressBuffer(sourceBytes);
         }
     }
 }

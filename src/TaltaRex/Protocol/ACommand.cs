@@ -99,7 +99,7 @@ namespace TaltaRex.Protocol
             }, (bytes, counter) =>
             {
                 if (Response == null || Response.FILELIST == null || Response.FILELIST.Length < counter) return;
-                ResItem item = new ResItem((int)counter, Response.FILELIST[counter - 1], bytes);
+                ResItem item = new ResItem(counter, Response.FILELIST[counter - 1], bytes);
                 List.Add(item);
                 onGetItem?.Invoke(List.Last());
             }, (exception) =>

@@ -210,8 +210,7 @@ namespace TaltaRex.Protocol
 
                 await stream.WriteAsync(preBuffer, 0, 4);
                 App.Dbg("end WriteAsync preBuffer");
-                var q = stream.CanWrite;
-                if (!q)
+                if (!stream.CanWrite)
                 {
                     App.Dbg("can not write !!!");
                 }
@@ -304,10 +303,9 @@ namespace TaltaRex.Protocol
 
             #region Command Write
 
-            string requestStr = request;
-            App.Dbg("#Command: " + requestStr);
+            App.Dbg("#Command: " + request);
             App.Dbg($"start command write");
-            int sended = await Writer.WriteAsync(client, requestStr);
+            int sended = await Writer.WriteAsync(client, request);
             App.Dbg($"end command write. sendedBytes = {sended}");
             if (sended == 0) return;
             AResponse response = null;
@@ -321,8 +319,7 @@ namespace TaltaRex.Protocol
             {
                 if (counter == 0)
                 {
-                    AResponse resp = JsonConvert.DeserializeObject<AResponse>(Encoding.Unicode.GetString(bytes));
-                    response = resp;
+                    response = JsonConvert.DeserializeObject<AResponse>(Encoding.Unicode.GetString(bytes));
                     response.client = client;
                     onGetJsonResponse?.Invoke(response);
                 }
