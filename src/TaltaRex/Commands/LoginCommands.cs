@@ -55,9 +55,9 @@ namespace TaltaRex.Commands
                 }
             }, item =>
             {
-                string xmlUtf8 = Transfer.Reader.StringFromBytes(item.Bytes);
-                JArray wbCount = JObject.Parse(xmlUtf8).GetValue("DATA") as JArray;
-                res = JsonConvert.DeserializeObject<Login.ReceiveInfo>(wbCount[0].ToString());
+                string json = Transfer.Reader.StringFromBytes(item.Bytes);
+                JArray data = JObject.Parse(json).GetValue("DATA") as JArray;
+                res = JsonConvert.DeserializeObject<Login.ReceiveInfo>(data[0].ToString());
             }, exception =>
             {
                 throw exception;

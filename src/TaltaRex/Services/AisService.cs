@@ -494,12 +494,12 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
-                var jd = JObject.Parse(xmlUtf8);
+                string json = Reader.StringFromBytes(item.Bytes);
+                var jd = JObject.Parse(json);
 
-                JArray wbCount = jd.GetValue("DATA") as JArray;
+                JArray data = jd.GetValue("DATA") as JArray;
 
-                docs = JsonConvert.DeserializeObject<DocSearchResult>(wbCount.ToString());
+                docs = JsonConvert.DeserializeObject<DocSearchResult>(data.ToString());
             }, exception =>
             {
                 throw exception;
@@ -541,12 +541,12 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
-                var jd = JObject.Parse(xmlUtf8);
+                string json = Reader.StringFromBytes(item.Bytes);
+                var jd = JObject.Parse(json);
 
-                JArray wbCount = jd.GetValue("DATA") as JArray;
+                JArray data = jd.GetValue("DATA") as JArray;
 
-                docs = JsonConvert.DeserializeObject<DocSearchResult>(wbCount.ToString());
+                docs = JsonConvert.DeserializeObject<DocSearchResult>(data.ToString());
             }, exception =>
             {
                 throw exception;
@@ -579,12 +579,12 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
-                var jd = JObject.Parse(xmlUtf8);
+                string json = Reader.StringFromBytes(item.Bytes);
+                var jd = JObject.Parse(json);
 
-                JArray wbCount = jd.GetValue("DATA") as JArray;
+                JArray data = jd.GetValue("DATA") as JArray;
 
-                cln = JsonConvert.DeserializeObject<CLN_CLIENTS>(wbCount[0].ToString());
+                cln = JsonConvert.DeserializeObject<CLN_CLIENTS>(data[0].ToString());
             }, exception =>
             {
                 throw exception;
@@ -753,9 +753,9 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
+                string json = Reader.StringFromBytes(item.Bytes);
 
-                var resp = JsonConvert.DeserializeObject<DataResponse<LpuInfo>>(xmlUtf8);
+                var resp = JsonConvert.DeserializeObject<DataResponse<LpuInfo>>(json);
 
                 list = resp.Data.ToList();
 
@@ -787,9 +787,9 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
+                string json = Reader.StringFromBytes(item.Bytes);
 
-                var resp = JsonConvert.DeserializeObject<DataResponse<PvpInfo>>(xmlUtf8);
+                var resp = JsonConvert.DeserializeObject<DataResponse<PvpInfo>>(json);
 
                 list = resp.Data.ToList();
 
@@ -825,8 +825,8 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
-                var resp = JsonConvert.DeserializeObject<DataResponse<ChatMessage>>(xmlUtf8);
+                string json = Reader.StringFromBytes(item.Bytes);
+                var resp = JsonConvert.DeserializeObject<DataResponse<ChatMessage>>(json);
 
                 list = resp.Data.ToList();
 
@@ -1057,15 +1057,15 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
+                string json = Reader.StringFromBytes(item.Bytes);
 
-                var jd = JObject.Parse(xmlUtf8);
+                var jd = JObject.Parse(json);
 
-                JArray wbCount = jd.GetValue("DATA") as JArray;
+                JArray data = jd.GetValue("DATA") as JArray;
 
-                if (wbCount != null && wbCount.Any())
+                if (data != null && data.Any())
                 {
-                    res = JsonConvert.DeserializeObject<AgentUpdates>(wbCount[0].ToString());
+                    res = JsonConvert.DeserializeObject<AgentUpdates>(data[0].ToString());
                 }
 
 
@@ -1115,9 +1115,9 @@ namespace TaltaRex.Services
             }, item =>
             {
                 App.Dbg("1");
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
+                string json = Reader.StringFromBytes(item.Bytes);
                 App.Dbg("2");
-                var resp = JsonConvert.DeserializeObject<DataResponse<DocTask>>(xmlUtf8);
+                var resp = JsonConvert.DeserializeObject<DataResponse<DocTask>>(json);
 
                 tmpTasks = resp.Data.ToList();
 
@@ -1198,20 +1198,20 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
+                string json = Reader.StringFromBytes(item.Bytes);
                 JObject jd;
                 try
                 {
-                    jd = JObject.Parse(xmlUtf8);
+                    jd = JObject.Parse(json);
                 }
                 catch (Exception e)
                 {
-                    throw new Exception("Не могу распарсить входящую строку: " + xmlUtf8 + ". Ошибка: " + e.Message);
+                    throw new Exception("Не могу распарсить входящую строку: " + json + ". Ошибка: " + e.Message);
                 }
 
-                JArray wbCount = jd.GetValue("DATA") as JArray;
+                JArray data = jd.GetValue("DATA") as JArray;
 
-                docs = JsonConvert.DeserializeObject<DocSearchResult>(wbCount.ToString());
+                docs = JsonConvert.DeserializeObject<DocSearchResult>(data.ToString());
             }, exception =>
             {
                 throw exception;
@@ -1269,20 +1269,20 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
+                string json = Reader.StringFromBytes(item.Bytes);
                 JObject jd;
                 try
                 {
-                    jd = JObject.Parse(xmlUtf8);
+                    jd = JObject.Parse(json);
                 }
                 catch (Exception e)
                 {
-                    throw new Exception("Не могу распарсить входящую строку: " + xmlUtf8 + ". Ошибка: " + e.Message);
+                    throw new Exception("Не могу распарсить входящую строку: " + json + ". Ошибка: " + e.Message);
                 }
 
-                JArray wbCount = jd.GetValue("DATA") as JArray;
+                JArray data = jd.GetValue("DATA") as JArray;
 
-                docs = JsonConvert.DeserializeObject<DocSearchResult>(wbCount.ToString());
+                docs = JsonConvert.DeserializeObject<DocSearchResult>(data.ToString());
             }, exception =>
             {
                 throw exception;
@@ -1617,7 +1617,7 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
+                string json = Reader.StringFromBytes(item.Bytes);
             }, exception =>
             {
                 throw new Exception(exception.Message);
@@ -1719,10 +1719,10 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
-                JObject jd = JObject.Parse(xmlUtf8);
-                JArray wbCount = jd.GetValue("DATA") as JArray;
-                Login.ReceiveInfo res = JsonConvert.DeserializeObject<Login.ReceiveInfo>(wbCount[0].ToString());
+                string json = Reader.StringFromBytes(item.Bytes);
+                JObject jd = JObject.Parse(json);
+                JArray data = jd.GetValue("DATA") as JArray;
+                Login.ReceiveInfo res = JsonConvert.DeserializeObject<Login.ReceiveInfo>(data[0].ToString());
             }, exception =>
             {
                 throw new Exception(exception.Message);
@@ -2740,7 +2740,7 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
+                string json = Reader.StringFromBytes(item.Bytes);
             }, exception =>
             {
                 throw exception;
@@ -2772,12 +2772,12 @@ namespace TaltaRex.Services
                 }
             }, item =>
             {
-                string xmlUtf8 = Reader.StringFromBytes(item.Bytes);
-                var jd = JObject.Parse(xmlUtf8);
+                string json = Reader.StringFromBytes(item.Bytes);
+                var jd = JObject.Parse(json);
 
-                JArray wbCount = jd.GetValue("DATA") as JArray;
+                JArray data = jd.GetValue("DATA") as JArray;
 
-                undwrs = JsonConvert.DeserializeObject<List<DocUndwr>>(wbCount.ToString());
+                undwrs = JsonConvert.DeserializeObject<List<DocUndwr>>(data.ToString());
             }, exception =>
             {
                 throw exception;
