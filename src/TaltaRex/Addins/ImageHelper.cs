@@ -106,10 +106,10 @@ namespace TaltaRex.Addins
 
             using (MemoryStream outs = new MemoryStream())
             {
-                int rr = 0;
+                int bytesRead = 0;
                 var instr = file.GetStreamWithImageRotatedForExternalStorage();
-                while ((rr = instr.Read(bytes, 0, bytes.Length)) > 0)
-                    outs.Write(bytes, 0, rr);
+                while ((bytesRead = instr.Read(bytes, 0, bytes.Length)) > 0)
+                    outs.Write(bytes, 0, bytesRead);
                 instr.Dispose();
                 instr = null;
                 return outs.ToArray();

@@ -111,8 +111,8 @@ namespace TaltaRex.Services
                     {
                         // Exceptions from one pass are written to the console and swallowed, so a
                         // single failed request never ends the loop.
-                        AgentUpdates? retu = await DoAgentUpdates();
-                        retu?.Log();
+                        AgentUpdates? updates = await DoAgentUpdates();
+                        updates?.Log();
                     }
                     catch (Exception ex)
                     {
@@ -1634,8 +1634,8 @@ namespace TaltaRex.Services
             int idint = 0;
             // The function result is returned as the first response parameter, the OUT param
             // "res". A value that does not parse gives ID 0.
-            bool iiii = int.TryParse(comm.Response.PARAMS[0].VALUE.ToString(), out idint);
-            id = iiii ? idint : 0;
+            bool parsed = int.TryParse(comm.Response.PARAMS[0].VALUE.ToString(), out idint);
+            id = parsed ? idint : 0;
 
             message.ID = id;
         }
@@ -1893,8 +1893,8 @@ namespace TaltaRex.Services
                 return null;
             }
 
-            JArray cats = aResponse.BLOBS as JArray;
-            if (cats == null)
+            JArray blobArray = aResponse.BLOBS as JArray;
+            if (blobArray == null)
             {
                 return null;
             }
@@ -1903,7 +1903,7 @@ namespace TaltaRex.Services
 
             try
             {
-                blobs = JsonConvert.DeserializeObject<List<BlobForLoad>>(cats.ToString());
+                blobs = JsonConvert.DeserializeObject<List<BlobForLoad>>(blobArray.ToString());
 
             }
             catch (Exception e)
@@ -1916,7 +1916,7 @@ namespace TaltaRex.Services
                 return null;
             }
 
-            List<Cat> _cats = new List<Cat>();
+            List<Cat> cats = new List<Cat>();
 
             int blobcount = 0;
             foreach (BlobForLoad b in blobs)
@@ -1950,7 +1950,7 @@ namespace TaltaRex.Services
                     blob.STEP_ID = blob.ID;
                 }
 
-                Cat cat = _cats.FirstOrDefault(c => c.ID == blob.CAT_ID);
+                Cat cat = cats.FirstOrDefault(c => c.ID == blob.CAT_ID);
                 Step step;
                 if (cat != null)
                 {
@@ -1966,7 +1966,7 @@ namespace TaltaRex.Services
                     cat = CreateCat(blob);
                     step = CreateStep(cat, blob);
                     cat.Steps.Add(step);
-                    _cats.Add(cat);
+                    cats.Add(cat);
                 }
 
                 DocPhoto photo = new DocPhoto();
@@ -2006,7 +2006,7 @@ namespace TaltaRex.Services
 
             }
 
-            return _cats;
+            return cats;
         }
 
         /// <summary>
@@ -2517,13 +2517,13 @@ namespace TaltaRex.Services
         public async Task SendSignToServer(byte[] bytes, TcpClient client)
         {
             NetworkStream stream = client.GetStream();
-            Stream zipStream = Base.Current.GetStream(client);
-            if (zipStream == null)
+            Stream writeStream = Base.Current.GetStream(client);
+            if (writeStream == null)
             {
-                zipStream = stream;
+                writeStream = stream;
             }
 
-            await zipStream.WriteAsync(bytes, 0, bytes.Length);
+            await writeStream.WriteAsync(bytes, 0, bytes.Length);
 
             //обработку быстрого доступа не делаем, а просто считываем ответ заливки
             await ReadSendResponse(client);
@@ -2643,20 +2643,20 @@ namespace TaltaRex.Services
             App.Dbg("resized bytes length = " + respBytesLength);
 
             // When Base returns no wrapping stream, the raw network stream is used.
-            Stream zipStream = Base.Current.GetStream(client);
-            if (zipStream == null)
+            Stream writeStream = Base.Current.GetStream(client);
+            if (writeStream == null)
             {
-                zipStream = stream;
+                writeStream = stream;
             }
 
-            await zipStream.WriteAsync(foto.ResizedBytes, 0, respBytesLength);
+            await writeStream.WriteAsync(foto.ResizedBytes, 0, respBytesLength);
 
             if (foto.ThumbBytes != null && foto.ThumbBytes.Length > 0)
             {
                 respBytesLength = foto.ThumbBytes.Length;
 
                 App.Dbg("thumb bytes length = " + respBytesLength);
-                await zipStream.WriteAsync(foto.ThumbBytes, 0, foto.ThumbBytes.Length);
+                await writeStream.WriteAsync(foto.ThumbBytes, 0, foto.ThumbBytes.Length);
             }
 
             App.Dbg("begin read send response");
