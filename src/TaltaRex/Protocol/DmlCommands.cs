@@ -87,10 +87,10 @@ namespace TaltaRex.Protocol
 
         public object SetVal(string fieldname, object value)
         {
-            var idField = FIELDS.GetByName(fieldname);
-            if (idField != null)
+            var field = FIELDS.GetByName(fieldname);
+            if (field != null)
             {
-                object oldValue = idField.VALUE;
+                object oldValue = field.VALUE;
                 if (oldValue != null)
                 {
                     if (oldValue.ToString().StartsWith("[")) return 0;
@@ -99,7 +99,7 @@ namespace TaltaRex.Protocol
                     if (toInt > 0) return oldValue;
                 }
 
-                idField.VALUE = value;
+                field.VALUE = value;
                 return 0;
             }
 

@@ -895,7 +895,7 @@ namespace TaltaRex.Services
         /// when the login gives none. LoginCount is captured so that a timer left from an earlier
         /// login does nothing if the user has logged in again meanwhile.
         /// </summary>
-        private void StartAgentUpdatesAfter30Seconds()
+        private void StartAgentUpdatesAfterInterval()
         {
 
             int interval = GetUpdatesInterval();
@@ -994,7 +994,7 @@ namespace TaltaRex.Services
                 // not stack timers.
                 if (_agentUpdatesCount == 1)
                 {
-                    StartAgentUpdatesAfter30Seconds();
+                    StartAgentUpdatesAfterInterval();
                 }
 
                 return res;
@@ -1019,7 +1019,7 @@ namespace TaltaRex.Services
                 // after the interval. The exception is then rethrown to the caller.
                 if (_agentUpdatesCount == 1)
                 {
-                    StartAgentUpdatesAfter30Seconds();
+                    StartAgentUpdatesAfterInterval();
                 }
 
                 throw;
@@ -1515,7 +1515,7 @@ namespace TaltaRex.Services
             _isSignShowing = value;
         }
 
-        public ACommand GetCommandUploaByAgreeId(int? agreeid, List<BlobForSend> blobs)
+        public ACommand GetCommandUploadByAgreeId(int? agreeid, List<BlobForSend> blobs)
         {
             return new ACommand()
             {
@@ -2311,7 +2311,7 @@ namespace TaltaRex.Services
                 ACommand comm;
                 if (task.Direction == TaskDirection.In)
                 {
-                    comm = GetCommandUploaByAgreeId(task.DOC.ID, blobs);
+                    comm = GetCommandUploadByAgreeId(task.DOC.ID, blobs);
 
                     TrackEvent("upload_photos_by_agree", new Dictionary<string, string>
                     {
