@@ -239,121 +239,121 @@ namespace TaltaRex.Models
         /// instance again raises nothing. Items added to or removed from the collection are not
         /// reported by this setter; only replacing the whole collection is.
         /// </summary>
-        private ObservableCollection<CLN_AVATARS> c_a;
-        public ObservableCollection<CLN_AVATARS> CLN_AVATARS { get => c_a;
+        private ObservableCollection<CLN_AVATARS> cLN_AVATARS;
+        public ObservableCollection<CLN_AVATARS> CLN_AVATARS { get => cLN_AVATARS;
             set
             {
-                if (c_a == value)
+                if (cLN_AVATARS == value)
                     return;
                 
                 // The old collection is passed on as it is, not copied. A listener that keeps it
                 // sees any later changes made to that instance.
                 var oldValue = CLN_AVATARS;
-                c_a = value;
+                cLN_AVATARS = value;
                 OnPropertyChanged(nameof(CLN_AVATARS), oldValue, CLN_AVATARS);
             }
         }
 
-        private ObservableCollection<CLN_PERSONS> c_p;
-        public ObservableCollection<CLN_PERSONS> CLN_PERSONS { get => c_p;
+        private ObservableCollection<CLN_PERSONS> cLN_PERSONS;
+        public ObservableCollection<CLN_PERSONS> CLN_PERSONS { get => cLN_PERSONS;
             set
             {
-                if (c_p == value)
+                if (cLN_PERSONS == value)
                     return;
                 
                 var oldValue = CLN_PERSONS;
-                c_p = value;
+                cLN_PERSONS = value;
                 OnPropertyChanged(nameof(CLN_PERSONS), oldValue, CLN_PERSONS);
             }
         }
 
-        private ObservableCollection<CLN_FIRMS> c_f;
-        public ObservableCollection<CLN_FIRMS> CLN_FIRMS { get => c_f;
+        private ObservableCollection<CLN_FIRMS> cLN_FIRMS;
+        public ObservableCollection<CLN_FIRMS> CLN_FIRMS { get => cLN_FIRMS;
             set
             {
-                if (c_f == value)
+                if (cLN_FIRMS == value)
                     return;
                 
                 var oldValue = CLN_FIRMS;
-                c_f = value;
+                cLN_FIRMS = value;
                 OnPropertyChanged(nameof(CLN_FIRMS), oldValue, CLN_FIRMS);
             }
         }
 
-        private ObservableCollection<CLN_DOCS> c_d;
-        public ObservableCollection<CLN_DOCS> CLN_DOCS { get => c_d;
+        private ObservableCollection<CLN_DOCS> cLN_DOCS;
+        public ObservableCollection<CLN_DOCS> CLN_DOCS { get => cLN_DOCS;
             set
             {
-                if (c_d == value)
+                if (cLN_DOCS == value)
                     return;
                 
                 var oldValue = CLN_DOCS;
-                c_d = value;
+                cLN_DOCS = value;
                 OnPropertyChanged(nameof(CLN_DOCS), oldValue, CLN_DOCS);
             }
         }
 
-        private ObservableCollection<CLN_ADDRS> c_add;
-        public ObservableCollection<CLN_ADDRS> CLN_ADDRS { get => c_add;
+        private ObservableCollection<CLN_ADDRS> cLN_ADDRS;
+        public ObservableCollection<CLN_ADDRS> CLN_ADDRS { get => cLN_ADDRS;
             set
             {
-                if (c_add == value)
+                if (cLN_ADDRS == value)
                     return;
                 
                 var oldValue = CLN_ADDRS;
-                c_add = value;
+                cLN_ADDRS = value;
                 OnPropertyChanged(nameof(CLN_ADDRS), oldValue, CLN_ADDRS);
             }
         }
 
-        private ObservableCollection<CLN_CONTACTS> c_c;
-        public ObservableCollection<CLN_CONTACTS> CLN_CONTACTS { get => c_c;
+        private ObservableCollection<CLN_CONTACTS> cLN_CONTACTS;
+        public ObservableCollection<CLN_CONTACTS> CLN_CONTACTS { get => cLN_CONTACTS;
             set
             {
-                if (c_c == value)
+                if (cLN_CONTACTS == value)
                     return;
                 
                 var oldValue = CLN_CONTACTS;
-                c_c = value;
+                cLN_CONTACTS = value;
                 OnPropertyChanged(nameof(CLN_CONTACTS), oldValue, CLN_CONTACTS);
             }
         }
 
-        private ObservableCollection<CLN_RELATIONS> c_r;
-        public ObservableCollection<CLN_RELATIONS> CLN_RELATIONS { get => c_r;
+        private ObservableCollection<CLN_RELATIONS> cLN_RELATIONS;
+        public ObservableCollection<CLN_RELATIONS> CLN_RELATIONS { get => cLN_RELATIONS;
             set
             {
-                if (c_r == value)
+                if (cLN_RELATIONS == value)
                     return;
                 
                 var oldValue = CLN_RELATIONS;
-                c_r = value;
+                cLN_RELATIONS = value;
                 OnPropertyChanged(nameof(CLN_RELATIONS), oldValue, CLN_RELATIONS);
             }
         }
 
-        private ObservableCollection<CLN_AGENTDEAL> c_a_d;
-        public ObservableCollection<CLN_AGENTDEAL> CLN_AGENTDEAL { get => c_a_d;
+        private ObservableCollection<CLN_AGENTDEAL> cLN_AGENTDEAL;
+        public ObservableCollection<CLN_AGENTDEAL> CLN_AGENTDEAL { get => cLN_AGENTDEAL;
             set
             {
-                if (c_a_d == value)
+                if (cLN_AGENTDEAL == value)
                     return;
                 
                 var oldValue = CLN_AGENTDEAL;
-                c_a_d = value;
+                cLN_AGENTDEAL = value;
                 OnPropertyChanged(nameof(CLN_AGENTDEAL), oldValue, CLN_AGENTDEAL);
             }
         }
 
-        private ObservableCollection<CLN_ACCOUNTS> c_acc;
-        public ObservableCollection<CLN_ACCOUNTS> CLN_ACCOUNTS { get => c_acc;
+        private ObservableCollection<CLN_ACCOUNTS> cLN_ACCOUNTS;
+        public ObservableCollection<CLN_ACCOUNTS> CLN_ACCOUNTS { get => cLN_ACCOUNTS;
             set
             {
-                if (c_acc == value)
+                if (cLN_ACCOUNTS == value)
                     return;
                 
                 var oldValue = CLN_ACCOUNTS;
-                c_acc = value;
+                cLN_ACCOUNTS = value;
                 OnPropertyChanged(nameof(CLN_ACCOUNTS), oldValue, CLN_ACCOUNTS);
             }
         }
