@@ -74,18 +74,18 @@ namespace TaltaRex.Models.TaskModels
             {
                 if (Equals(StepID, value))
                     return;
-                var oldValST = StepID;
+                var oldStepId = StepID;
                 // Step is read before and after the id changes so that bindings get a Step notice
                 // as well as a StepID notice. A cached step of another id is dropped, so the
                 // second read looks the new id up.
-                var oldValSP = Step;
+                var oldStep = Step;
                 _stepId = value;
                 if (_step?.ID != value)
                     _step = null;
-                var newValSP = Step;
-                OnPropertyChanged(nameof(Step), oldValSP, newValSP);
-                var newValST = StepID;
-                OnPropertyChanged(nameof(StepID), oldValST, newValST);
+                var newStep = Step;
+                OnPropertyChanged(nameof(Step), oldStep, newStep);
+                var newStepId = StepID;
+                OnPropertyChanged(nameof(StepID), oldStepId, newStepId);
             }
         }
 
@@ -130,22 +130,22 @@ namespace TaltaRex.Models.TaskModels
             {
                 if (Equals(CatID, value))
                     return;
-                var oldValCID = CatID;
+                var oldCatId = CatID;
                 // Old values for Step and Cat are taken before the id changes, so that the notices
                 // for these dependent properties carry before and after values.
-                var oldValS = Step;
-                var oldValC = Cat;
+                var oldStep = Step;
+                var oldCat = Cat;
                 _catId = value;
                 // The cached category of another id, and the step of the old category, are dropped.
                 if (_cat?.ID != value)
                     _cat = null;
                 _step = null;
-                var newValC = Cat;
-                OnPropertyChanged(nameof(Cat), oldValC, newValC);
-                var newValS = Step;
-                OnPropertyChanged(nameof(Step), oldValS, newValS);
-                var newValCID = CatID;
-                OnPropertyChanged(nameof(CatID), oldValCID, newValCID);
+                var newCat = Cat;
+                OnPropertyChanged(nameof(Cat), oldCat, newCat);
+                var newStep = Step;
+                OnPropertyChanged(nameof(Step), oldStep, newStep);
+                var newCatId = CatID;
+                OnPropertyChanged(nameof(CatID), oldCatId, newCatId);
             }
         }
 
@@ -165,13 +165,13 @@ namespace TaltaRex.Models.TaskModels
             {
                 if (Equals(_cat, value))
                     return;
-                var oldValC = Cat;
-                var oldValS = Step;
+                var oldCat = Cat;
+                var oldStep = Step;
                 _cat = value;
-                var newValS = Step;
-                OnPropertyChanged(nameof(Step), oldValS, newValS);
-                var newValC = Cat;
-                OnPropertyChanged(nameof(Cat), oldValC, newValC);
+                var newStep = Step;
+                OnPropertyChanged(nameof(Step), oldStep, newStep);
+                var newCat = Cat;
+                OnPropertyChanged(nameof(Cat), oldCat, newCat);
                 // Assigning null clears only the cached object and leaves CatID as it is. The next
                 // read of Cat then resolves it from CatID again.
                 if (_cat == null)
@@ -192,10 +192,10 @@ namespace TaltaRex.Models.TaskModels
                     return;
                 // A change of task id can change the task, category and step in turn, so one
                 // notice is raised for each level, from Task down to TaskID.
-                var oldValTid = TaskID;
-                var oldValS = Step;
-                var oldValC = Cat;
-                var oldValT = Task;
+                var oldTaskId = TaskID;
+                var oldStep = Step;
+                var oldCat = Cat;
+                var oldTask = Task;
                 _taskId = value;
                 // The cached task of another id, and its category and step, are dropped.
                 if (_task?.GetId() != value)
@@ -204,14 +204,14 @@ namespace TaltaRex.Models.TaskModels
                     _cat = null;
                     _step = null;
                 }
-                var newValT = Task;
-                OnPropertyChanged(nameof(Task), oldValT, newValT);
-                var newValC = Cat;
-                OnPropertyChanged(nameof(Cat), oldValC, newValC);
-                var newValS = Step;
-                OnPropertyChanged(nameof(Step), oldValS, newValS);
-                var newValTid = TaskID;
-                OnPropertyChanged(nameof(TaskID), oldValTid, newValTid);
+                var newTask = Task;
+                OnPropertyChanged(nameof(Task), oldTask, newTask);
+                var newCat = Cat;
+                OnPropertyChanged(nameof(Cat), oldCat, newCat);
+                var newStep = Step;
+                OnPropertyChanged(nameof(Step), oldStep, newStep);
+                var newTaskId = TaskID;
+                OnPropertyChanged(nameof(TaskID), oldTaskId, newTaskId);
             }
         }
 
@@ -240,16 +240,16 @@ namespace TaltaRex.Models.TaskModels
             {
                 if (Equals(_task, value))
                     return;
-                var oldValT = Task;
-                var oldValS = Step;
-                var oldValC = Cat;
+                var oldTask = Task;
+                var oldStep = Step;
+                var oldCat = Cat;
                 _task = value;
-                var newValC = Cat;
-                OnPropertyChanged(nameof(Cat), oldValC, newValC);
-                var newValS = Step;
-                OnPropertyChanged(nameof(Step), oldValS, newValS);
-                var newValT = Task;
-                OnPropertyChanged(nameof(Task), oldValT, newValT);
+                var newCat = Cat;
+                OnPropertyChanged(nameof(Cat), oldCat, newCat);
+                var newStep = Step;
+                OnPropertyChanged(nameof(Step), oldStep, newStep);
+                var newTask = Task;
+                OnPropertyChanged(nameof(Task), oldTask, newTask);
                 if (_task == null)
                     return;
                 if (TaskID != _task.GetId())
@@ -266,15 +266,15 @@ namespace TaltaRex.Models.TaskModels
                 // raises the notice.
                 if (Equals(ResizedBytes, value))
                     return;
-                var oldValRB = ResizedBytes;
-                var oldValIE = IsEmpty;
+                var oldResizedBytes = ResizedBytes;
+                var oldIsEmpty = IsEmpty;
                 _resizedBytes = value;
-                var newValIE = IsEmpty;
+                var newIsEmpty = IsEmpty;
                 // IsEmpty depends on ResizedBytes, so its notice is raised together with the
                 // notice for the bytes.
-                OnPropertyChanged(nameof(IsEmpty), oldValIE, newValIE);
-                var newValRB = ResizedBytes;
-                OnPropertyChanged(nameof(ResizedBytes), oldValRB, newValRB);
+                OnPropertyChanged(nameof(IsEmpty), oldIsEmpty, newIsEmpty);
+                var newResizedBytes = ResizedBytes;
+                OnPropertyChanged(nameof(ResizedBytes), oldResizedBytes, newResizedBytes);
             }
         }
 
