@@ -306,7 +306,7 @@ namespace TaltaRex.Models
         /// </summary>
         public Login()
         {
-            sendInfo = new Login.SendInfo();
+            sendInfo = new SendInfo();
         }
 
         /// <summary>

@@ -226,7 +226,7 @@ namespace TaltaRex.Models.TaskModels
                 // the main task list first and falls back to the outgoing list only when no match
                 // is found. If neither list has a match, the result stays null and the lookup runs
                 // again on the next get.
-                var svc = FreshMvvm.FreshIOC.Container.Resolve<IAisService>();
+                var svc = FreshIOC.Container.Resolve<IAisService>();
                 var taskList = svc.JustGetTaskList();
                 _task = taskList?.FirstOrDefault(t => t.GetId() == TaskID);
                 if (_task == null)
