@@ -69,15 +69,15 @@ namespace TaltaRex.Models.TaskModels
         /// <summary>
         /// Surname of ADMIN HOLDER
         /// </summary>
-        public string FAM { get => fam; set { if (string.Equals(fam, value)) return; var oldValue = FAM; var old = Fio; fam = value; OnPropertyChanged(nameof(Fio), old, Fio); OnPropertyChanged(nameof(FAM), oldValue, FAM); } }
+        public string FAM { get => fam; set { if (string.Equals(fam, value)) return; var oldValue = FAM; var oldFio = Fio; fam = value; OnPropertyChanged(nameof(Fio), oldFio, Fio); OnPropertyChanged(nameof(FAM), oldValue, FAM); } }
         /// <summary>
         /// Name of ADMIN HOLDER
         /// </summary>
-        public string IM { get => im; set { if (string.Equals(im, value)) return; var oldValue = IM; var old = Fio; im = value; OnPropertyChanged(nameof(Fio), old, Fio); OnPropertyChanged(nameof(IM), oldValue, IM); } }
+        public string IM { get => im; set { if (string.Equals(im, value)) return; var oldValue = IM; var oldFio = Fio; im = value; OnPropertyChanged(nameof(Fio), oldFio, Fio); OnPropertyChanged(nameof(IM), oldValue, IM); } }
         /// <summary>
         /// To name of ADMIN HOLDER
         /// </summary>
-        public string OT { get => ot; set { if (string.Equals(ot, value)) return; var oldValue = OT; var old = Fio; ot = value; OnPropertyChanged(nameof(Fio), old, Fio); OnPropertyChanged(nameof(OT), oldValue, OT); } }
+        public string OT { get => ot; set { if (string.Equals(ot, value)) return; var oldValue = OT; var oldFio = Fio; ot = value; OnPropertyChanged(nameof(Fio), oldFio, Fio); OnPropertyChanged(nameof(OT), oldValue, OT); } }
         /// <summary>
         /// Birt date of ADMIN HOLDER
         /// </summary>
@@ -112,11 +112,11 @@ namespace TaltaRex.Models.TaskModels
         /// <summary>
         /// TASK flags
         /// </summary>
-        public int CAN_TASK { get => canTask; set { if (canTask == value) return; var oldValue = CAN_TASK; var old = CanTask; canTask = value; OnPropertyChanged(nameof(CanTask), old, CanTask); OnPropertyChanged(nameof(CAN_TASK), oldValue, CAN_TASK); } }
+        public int CAN_TASK { get => canTask; set { if (canTask == value) return; var oldValue = CAN_TASK; var oldCanTask = CanTask; canTask = value; OnPropertyChanged(nameof(CanTask), oldCanTask, CanTask); OnPropertyChanged(nameof(CAN_TASK), oldValue, CAN_TASK); } }
         /// <summary>
         /// SIGN flags
         /// </summary>
-        public int CAN_ACTIVATE { get => canActivate; set { if (canActivate == value) return; var oldValue = CAN_ACTIVATE; var old = CanActivate; canActivate = value; OnPropertyChanged(nameof(CanActivate), old, CanActivate); OnPropertyChanged(nameof(CAN_ACTIVATE), oldValue, CAN_ACTIVATE); } }
+        public int CAN_ACTIVATE { get => canActivate; set { if (canActivate == value) return; var oldValue = CAN_ACTIVATE; var oldCanActivate = CanActivate; canActivate = value; OnPropertyChanged(nameof(CanActivate), oldCanActivate, CanActivate); OnPropertyChanged(nameof(CAN_ACTIVATE), oldValue, CAN_ACTIVATE); } }
         /// <summary>
         /// PRODUCT_NAME the name of the insurance product
         /// </summary>
@@ -140,11 +140,11 @@ namespace TaltaRex.Models.TaskModels
         /// <summary>
         /// BLANKSERIA
         /// </summary>
-        public string BLANKSERIA { get => blankSeria; set { if (string.Equals(blankSeria, value)) return; var oldValue = BLANKSERIA; var old = Blank; var oldHasBlank = HasBlank; blankSeria = value; OnPropertyChanged(nameof(Blank), old, Blank); OnPropertyChanged(nameof(HasBlank), oldHasBlank, HasBlank); OnPropertyChanged(nameof(BLANKSERIA), oldValue, BLANKSERIA); } }
+        public string BLANKSERIA { get => blankSeria; set { if (string.Equals(blankSeria, value)) return; var oldValue = BLANKSERIA; var oldBlank = Blank; var oldHasBlank = HasBlank; blankSeria = value; OnPropertyChanged(nameof(Blank), oldBlank, Blank); OnPropertyChanged(nameof(HasBlank), oldHasBlank, HasBlank); OnPropertyChanged(nameof(BLANKSERIA), oldValue, BLANKSERIA); } }
         /// <summary>
         /// BLANKNO
         /// </summary>
-        public string BLANKNO { get => blankNo; set { if (string.Equals(blankNo, value)) return; var oldValue = BLANKNO; var old = Blank; var oldHasBlank = HasBlank; blankNo = value; OnPropertyChanged(nameof(Blank), old, Blank); OnPropertyChanged(nameof(HasBlank), oldHasBlank, HasBlank); OnPropertyChanged(nameof(BLANKNO), oldValue, BLANKNO); } }
+        public string BLANKNO { get => blankNo; set { if (string.Equals(blankNo, value)) return; var oldValue = BLANKNO; var oldBlank = Blank; var oldHasBlank = HasBlank; blankNo = value; OnPropertyChanged(nameof(Blank), oldBlank, Blank); OnPropertyChanged(nameof(HasBlank), oldHasBlank, HasBlank); OnPropertyChanged(nameof(BLANKNO), oldValue, BLANKNO); } }
         /// <summary>
         /// informational field
         /// </summary>
@@ -156,11 +156,11 @@ namespace TaltaRex.Models.TaskModels
         /// <summary>
         /// informational field
         /// </summary>
-        public string INFO3 { get => info3; set { if (string.Equals(info3, value)) return; var oldValue = INFO3; var old = HasINFO3; info3 = value; OnPropertyChanged(nameof(HasINFO3), old, HasINFO3); OnPropertyChanged(nameof(INFO3), oldValue, INFO3); } }
+        public string INFO3 { get => info3; set { if (string.Equals(info3, value)) return; var oldValue = INFO3; var oldHasINFO3 = HasINFO3; info3 = value; OnPropertyChanged(nameof(HasINFO3), oldHasINFO3, HasINFO3); OnPropertyChanged(nameof(INFO3), oldValue, INFO3); } }
         /// <summary>
         /// HOLDER_PHONE the applicant's phone number
         /// </summary>
-        public string HOLDER_PHONE { get => holderPhone; set { if (string.Equals(holderPhone, value)) return; var oldValue = HOLDER_PHONE; var old = HasPhone; holderPhone = value; OnPropertyChanged(nameof(HasPhone), old, HasPhone); OnPropertyChanged(nameof(HOLDER_PHONE), oldValue, HOLDER_PHONE); } }
+        public string HOLDER_PHONE { get => holderPhone; set { if (string.Equals(holderPhone, value)) return; var oldValue = HOLDER_PHONE; var oldHasPhone = HasPhone; holderPhone = value; OnPropertyChanged(nameof(HasPhone), oldHasPhone, HasPhone); OnPropertyChanged(nameof(HOLDER_PHONE), oldValue, HOLDER_PHONE); } }
         /// <summary>
         /// HOLDER_MAIL applicant's email
         /// </summary>
