@@ -203,10 +203,9 @@ namespace TaltaRex.Models.TaskModels
         {
             get
             {
-                var photos = Photos;
                 // Null when Photos is null. Placeholder photos whose IsEmpty is true are not
                 // counted, e.g. three photos with one empty gives 2.
-                return photos?.Count(photo => !photo.IsEmpty);
+                return Photos?.Count(photo => !photo.IsEmpty);
             }
             set
             {
@@ -233,9 +232,9 @@ namespace TaltaRex.Models.TaskModels
             // Two IDs get fixed captions; any other dictionary category falls back to its NAME.
             switch (ID)
             {
-                case 0x2:
+                case 2:
                     return "Выберите доп. борудование: ";
-                case 0x3:
+                case 3:
                     return "Выберите поврежденный элемент: ";
                 default:
                     return NAME;
