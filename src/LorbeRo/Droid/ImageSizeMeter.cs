@@ -101,18 +101,18 @@ namespace LorbeRo.Droid
             // 3000) + 0.5 = 800.5 gives 800.
             int newHeight = (int)Math.Truncate(((double)reqWidth) * ratio + 0.5);
 
-            Bitmap newImage1 = Bitmap.CreateScaledBitmap(bmp, newWidth, newHeight, false);
+            Bitmap scaledImage = Bitmap.CreateScaledBitmap(bmp, newWidth, newHeight, false);
             // Crops the vertical centre: scaling 3000x4000 to width 600 gives height 800, so with
             // reqHeigth 600 the offset is 100 and rows 100 to 699 are kept. The scaled height must
             // be at least reqHeigth, or the crop starts above the image.
-            int diff2 = (newHeight - reqHeigth) / 2;
+            int cropTop = (newHeight - reqHeigth) / 2;
 
-            Bitmap newImage = Bitmap.CreateBitmap(newImage1, 0, diff2, reqWidth, reqHeigth);
+            Bitmap newImage = Bitmap.CreateBitmap(scaledImage, 0, cropTop, reqWidth, reqHeigth);
             Bitmap final = GetBlackAndWhite8BitBitmap(newImage);
             var newBytes = GetBytesFromBitmap(final, CompressFormat.Jpeg, 100);
             // The native bitmaps are freed at once, not left to the collector.
             bmp.Recycle();
-            newImage1.Recycle();
+            scaledImage.Recycle();
             newImage.Recycle();
             final.Recycle();
             return newBytes;
@@ -123,11 +123,11 @@ namespace LorbeRo.Droid
             // Rgb565 stores no alpha channel, so the result is always opaque.
             Bitmap bmpMonochrome = Bitmap.CreateBitmap(src.Width, src.Height, Bitmap.Config.Rgb565);
             Canvas canvas = new Canvas(bmpMonochrome);
-            ColorMatrix ma = new ColorMatrix();
+            ColorMatrix colorMatrix = new ColorMatrix();
             // Zero saturation maps every pixel to its grey level.
-            ma.SetSaturation(0);
+            colorMatrix.SetSaturation(0);
             Paint paint = new Paint();
-            paint.SetColorFilter(new ColorMatrixColorFilter(ma));
+            paint.SetColorFilter(new ColorMatrixColorFilter(colorMatrix));
             canvas.DrawBitmap(src, 0, 0, paint);
             return bmpMonochrome;
         }
