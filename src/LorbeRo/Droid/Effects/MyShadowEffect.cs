@@ -20,14 +20,14 @@ namespace LorbeRo.Droid.Effects {
         protected override void OnAttached() {
             try {
                 var label = Control as TextView;
-                ShadowEffect _effect = (ShadowEffect)Element.Effects.FirstOrDefault(e => e is ShadowEffect);
-                if (_effect != null) {
-                    float radius = _effect.Radius;
-                    float distanceX = _effect.DistanceX;
-                    float distanceY = _effect.DistanceY;
+                ShadowEffect effect = (ShadowEffect)Element.Effects.FirstOrDefault(e => e is ShadowEffect);
+                if (effect != null) {
+                    float radius = effect.Radius;
+                    float distanceX = effect.DistanceX;
+                    float distanceY = effect.DistanceY;
                     // Xamarin.Forms color is converted to the Android color type that
                     // SetShadowLayer expects.
-                    Android.Graphics.Color color = _effect.Color.ToAndroid();
+                    Android.Graphics.Color color = effect.Color.ToAndroid();
 
                     if (label != null) {
                         label.SetShadowLayer(radius, distanceX, distanceY, color);

@@ -130,12 +130,12 @@ namespace LorbeRo.Droid.Push
             // push is still processed.
             if (data.ContainsKey("my"))
             {
-                var temp = data["my"];
-                if (!String.IsNullOrEmpty(temp))
+                var customJson = data["my"];
+                if (!String.IsNullOrEmpty(customJson))
                 {
                     try
                     {
-                        custom = JsonConvert.DeserializeObject<PushCustom>(temp);
+                        custom = JsonConvert.DeserializeObject<PushCustom>(customJson);
                     }
                     catch (Exception e)
                     {
