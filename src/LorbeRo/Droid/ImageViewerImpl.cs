@@ -17,7 +17,7 @@ namespace LorbeRo.Droid
             // Below API 24 the raw external storage root is used; from API 24 on, the public
             // Pictures folder is used instead.
             var tempPath = string.Empty;
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.N)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.N)
                 tempPath = Android.OS.Environment.ExternalStorageDirectory.ToString();
             else
                 tempPath = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).ToString();
@@ -26,7 +26,7 @@ namespace LorbeRo.Droid
             // one.
             var tempfilename = Path.Combine(tempPath, "tmp.jpg");
             bytes.SaveToFile(tempfilename);
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.N)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.N)
                 tempfilename = "file://" + tempfilename;
             ShowImage(tempfilename);
         }
@@ -44,7 +44,7 @@ namespace LorbeRo.Droid
             intent.SetAction(Intent.ActionView);
 
             Android.Net.Uri dataUri;
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.N)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 // Added to the NewTask flag above, so the viewer may read the file.
                 intent.AddFlags(ActivityFlags.GrantReadUriPermission);

@@ -225,7 +225,7 @@ namespace LorbeRo.Droid.Push
 
             // Channels exist only from API 26; creating an existing channel again keeps its
             // settings, so the values here apply only on first creation.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationChannel channel = new NotificationChannel(MainActivity.CHANNEL_ID, "MainChannel", NotificationImportance.Max);
                 channel.LockscreenVisibility = NotificationVisibility.Public;
