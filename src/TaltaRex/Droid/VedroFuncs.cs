@@ -101,15 +101,13 @@ namespace TaltaRex.Droid
 
         public static string GetSdCardPath()
         {
-            var p = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
-            return p;
+            return Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
         }
 
         public static string GetFilesDirPath()
         {
             // App-private internal storage; it needs no storage permission.
-            var p = Application.Context.FilesDir.AbsolutePath;
-            return p;
+            return Application.Context.FilesDir.AbsolutePath;
         }
 
         /// <summary>
