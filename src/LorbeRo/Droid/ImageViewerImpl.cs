@@ -54,11 +54,11 @@ namespace LorbeRo.Droid
                     string packageName = Application.Context.ApplicationContext.PackageName;
                     // The authority is built as "<package>.fileprovider". A provider with that
                     // authority must cover the image's folder, or GetUriForFile throws.
-                    dataUri = FileProvider.GetUriForFile(Android.App.Application.Context, packageName + ".fileprovider", file);
+                    dataUri = FileProvider.GetUriForFile(Application.Context, packageName + ".fileprovider", file);
                 }
-                catch (System.Exception e)
+                catch (Exception e)
                 {
-                    System.Console.WriteLine(e);
+                    Console.WriteLine(e);
                     // The exception is only logged, then rethrown, so the caller still sees the
                     // failure.
                     throw;
@@ -70,7 +70,7 @@ namespace LorbeRo.Droid
             }
 
             intent.SetDataAndType(dataUri, "image/*");
-            Android.App.Application.Context.StartActivity(intent);
+            Application.Context.StartActivity(intent);
         }
     }
 }

@@ -118,7 +118,7 @@ namespace LorbeRo.Droid
             // The lambda reads Forms.Context each time it runs, so it is only used after
             // Forms.Init on the next line has set it.
             UserDialogs.Init(() => (Activity)Forms.Context);
-            Xamarin.Forms.Forms.Init(this, bundle);
+            Forms.Init(this, bundle);
             IconControls.Init(0, 0);
             Iconize.With(new FontAwesomeModule()).With(new MaterialModule());
 
@@ -128,7 +128,7 @@ namespace LorbeRo.Droid
             ImageCircleRenderer.Init();
 
             // Keeps the screen on for as long as this activity's window is visible.
-            this.Window.SetFlags(Android.Views.WindowManagerFlags.KeepScreenOn, Android.Views.WindowManagerFlags.KeepScreenOn);
+            this.Window.SetFlags(WindowManagerFlags.KeepScreenOn, WindowManagerFlags.KeepScreenOn);
 
             App.Dbg("MainActivity OnCreate", true);
 
@@ -165,7 +165,7 @@ namespace LorbeRo.Droid
                     "Fatal.log");
 
                 var errorMessage = string.Format("Time: {0}\r\nError: Unhandled Exception\r\n{1}",
-                    System.DateTime.Now, exception.ToString());
+                    DateTime.Now, exception.ToString());
 
                 File.WriteAllText(errorFilePath, errorMessage);
                 Log.Error("Crash Report", errorMessage);
@@ -323,7 +323,7 @@ namespace LorbeRo.Droid
                 Description = "Firebase Cloud Messages appear in this channel"
             };
 
-            var notificationManager = (NotificationManager)GetSystemService(Android.Content.Context.NotificationService);
+            var notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
             notificationManager.CreateNotificationChannel(channel);
         }
     }

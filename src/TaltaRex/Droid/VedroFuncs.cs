@@ -76,7 +76,7 @@ namespace TaltaRex.Droid
         public static string GetGoogleEmail()
         {
             Context ctx = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.ApplicationContext;
-            Pattern emailPattern = Android.Util.Patterns.EmailAddress;
+            Pattern emailPattern = Patterns.EmailAddress;
             string possibleEmail = string.Empty;
             try
             {
@@ -119,7 +119,7 @@ namespace TaltaRex.Droid
             var mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
             var contentUri = Net.Uri.FromFile(file);
             mediaScanIntent.SetData(contentUri);
-            global::Android.App.Application.Context.SendBroadcast(mediaScanIntent);
+            Application.Context.SendBroadcast(mediaScanIntent);
         }
     }
 }
