@@ -16,7 +16,7 @@ namespace Android.OS
         public void PutString(string key, string value) => values[key] = value;
     }
 
-    public enum BuildVersionCodes { N = 24, O = 26, Q = 29 }
+    public enum BuildVersionCodes { JellyBean = 16, N = 24, O = 26, Q = 29 }
 
     public static class Build
     {

@@ -183,7 +183,7 @@ namespace LorbeRo.Droid.Push
                                       .SetPriority((int)NotificationImportance.Max)
 									  .SetContentIntent(pendingIntent);
 
-            if ((int)Build.VERSION.SdkInt >= 16)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
             {
                 var style = new NotificationCompat.BigTextStyle();
                 style.BigText(message);
